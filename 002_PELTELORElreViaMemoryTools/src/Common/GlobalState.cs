@@ -1,0 +1,25 @@
+/*
+ * Holds process-wide flags as static fields; the class is abstract, so it cannot be instantiated
+ * directly.
+ */
+using PELTELOR.ElreVia.Core;
+
+namespace PELTELOR.ElreVia.MemoryTools.Common
+{
+	#region Topic:[MemValueAccess.MVTablesWorkspace.MVContent.MessageWrite]
+	
+	///
+	///<summary>
+	///Some global state variables can be found here.
+	///</summary>
+	///
+	internal abstract class GlobalState
+	{
+		protected GlobalState()
+		{
+		}
+		///If the unaccessible symbols should be hidden.
+		public static bool hideHiddenSymbols = true;
+	}
+	#endregion
+}

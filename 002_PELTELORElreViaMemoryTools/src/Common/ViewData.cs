@@ -1,0 +1,46 @@
+/*
+ * Only a container for ApplicationOption, which pairs a display name with a Guid value and holds
+ * no logic.
+ */
+using System;
+using System.Windows.Forms;
+using PELTELOR.ElreVia.Core;
+using PELTELOR.ElreVia.Core.Components;
+using PELTELOR.ElreVia.Utilities;
+
+namespace PELTELOR.ElreVia.MemoryTools.Common
+{
+	#region Topic:[MemoryTools.ViewData.ApplicationOption]
+	
+	public class ViewData
+	{
+		///
+		///<summary>
+		///A named guid option.
+		///</summary>
+		///
+		internal class ApplicationOption
+		{
+			#region Topic:[MemoryTools.Common.Name]
+
+			public String Name
+			{
+				get;
+				set;
+			}
+			#endregion
+			#region Topic:[MemoryTools.ViewData.Value]
+
+			/// <summary>
+			/// The Guid identifying the option; it stays Guid.Empty until set.
+			/// </summary>
+			public Guid Value
+			{
+				get;
+				set;
+			}
+			#endregion
+		}
+	}
+	#endregion
+}

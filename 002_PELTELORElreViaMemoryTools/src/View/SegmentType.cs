@@ -1,0 +1,9 @@
+namespace PELTELOR.ElreVia.MemoryTools.View
+{
+    internal enum SegmentType
+    {
+        Unknown,
+        Data,
+        Code
+    }
+}
