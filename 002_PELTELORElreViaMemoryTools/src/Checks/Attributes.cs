@@ -6,12 +6,6 @@ using PELTELOR.ElreVia.Core;
 
 namespace PELTELOR.ElreVia.MemoryTools.Checks
 {
-    enum MemoryCheckAttributeValue
-    {
-        ignore,
-        is_buffer,
-    }
-   
     [TypeGuid("{7ECA6883-F12C-46FA-B049-7C1C8C4F2008}")]
     class Attributes : IAttributeProvider
     {

@@ -74,7 +74,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
             _areaOffset = offset;
 
             // In core-dump files the Code can be empty. Simulate the Code from the ReferenceContext.
-            if ((dataRead == 0) && Utilities.IsCoreDump(app) && (DataSegmentFlags.fCode == Area.Flags))
+            if ((dataRead == 0) && Common.Utilities.IsCoreDump(app) && (DataSegmentFlags.fCode == Area.Flags))
             {
                 this._data = this.SimulateCodeAreaFromReferenceContext(context);
                 return;

@@ -1,6 +1,5 @@
 using System;using PELTELOR.ElreVia;
 using PELTELOR.ElreVia.Utilities;
-using PELTELOR.ElreVia.Core.Breakpoints;
 using PELTELOR.ElreVia.Core.Commands;
 using PELTELOR.ElreVia.Core.Components;
 using PELTELOR.ElreVia.Core.LanguageModel;

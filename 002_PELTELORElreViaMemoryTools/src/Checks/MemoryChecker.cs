@@ -569,7 +569,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
             ByteOrder = comcon.Codegenerator.MotorolaByteOrder ? ByteOrder.Motorola : ByteOrder.Intel;
             Relocator = comcon.Codegenerator as ICodeRelocater2;
 
-		    var areaItems = Common.Utilities.GetAreaList(_appGuid, getSegmentBasedSizes:true);
+		    var areaItems = Common.Utilities.GetAreaList(_appGuid, ignoreVisibility:true);
 		    if (areaItems.Length == 0)
 		    {
                 Messages.GenericError(Strings.ErrLoadingAreas);

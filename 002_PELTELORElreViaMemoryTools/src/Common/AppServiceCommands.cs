@@ -1,8 +1,6 @@
 using System;
 
 
-using PELTELOR.ElreVia.Application;
-using PELTELOR.ElreVia.Online;
 
 namespace PELTELOR.ElreVia.MemoryTools.Common
 {

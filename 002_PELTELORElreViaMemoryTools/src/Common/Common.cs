@@ -1,9 +1,6 @@
 using System;
 
-using PELTELOR.ElreVia.Application;
 using PELTELOR.ElreVia.DeviceObject;
-using PELTELOR.ElreVia.Engine;
-using PELTELOR.ElreVia.Online;
 
 namespace PELTELOR.ElreVia.MemoryTools.Common
 {

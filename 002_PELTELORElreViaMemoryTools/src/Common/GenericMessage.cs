@@ -5,7 +5,6 @@
 using System;
 using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Messages;
-using PELTELOR.ElreVia.Utilities.Help;
 
 namespace PELTELOR.ElreVia.MemoryTools.Common
 {

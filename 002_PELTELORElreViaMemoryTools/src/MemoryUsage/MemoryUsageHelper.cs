@@ -6,7 +6,7 @@ using PELTELOR.ElreVia.Core;
 using System.Windows.Forms;
 using PELTELOR.ElreVia.Core.Messages;
 using PELTELOR.ElreVia.MemoryTools.Common;
-using PELTELOR.ElreVia.MemoryTools.Common.ViewData;
+using static PELTELOR.ElreVia.MemoryTools.Common.ViewData;
 using PELTELOR.ElreVia.Core.Views;
 using PELTELOR.ElreVia.Core.LanguageModel;
 

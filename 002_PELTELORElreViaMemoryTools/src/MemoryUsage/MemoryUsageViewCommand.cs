@@ -4,19 +4,14 @@ using PELTELOR.ElreVia.Core.Commands;
 using PELTELOR.ElreVia.Core.Components;
 using PELTELOR.ElreVia.Core.Online;
 using PELTELOR.ElreVia.Core.LanguageModel;
-using PELTELOR.ElreVia.Core.IO;
-using ppIs = PELTELOR.ElreVia.Core.PlugProperties.PlugPropertyIds;
-using PELTELOR.ElreVia.Core.ToolConfiguration;
 using System.Runtime.InteropServices;
-using PELTELOR.ElreVia.Core.DeviceObject;
 using PELTELOR.ElreVia.MemoryTools.View;
 using PELTELOR.ElreVia.Core.Messages;
 using PELTELOR.ElreVia.MemoryTools.Common;
 
 using PELTELOR.ElreVia.Core.Views;
-using PELTELOR.ElreVia.Core.Online.AppPool;
 using PELTELOR.ElreVia.Core.OnlineHelp;
-using PELTELOR.ElreVia.MemoryTools.Common.ViewData;
+using static PELTELOR.ElreVia.MemoryTools.Common.ViewData;
 
 namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
 {

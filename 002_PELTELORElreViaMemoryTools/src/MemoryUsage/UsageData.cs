@@ -19,7 +19,6 @@ using PELTELOR.ElreVia.MemoryTools.MemoryUsage;
 
 using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.LanguageModel;
-using PELTELOR.ElreVia.Core.Compile;
 using PELTELOR.ElreVia.Utilities;
 
 

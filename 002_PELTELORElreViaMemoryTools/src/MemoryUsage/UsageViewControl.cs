@@ -181,7 +181,7 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
                 }
 
                 // CPOUs and variables
-                var cpouColors = Utilities.GetSimilarColors(color, NColorVariations);
+                var cpouColors = Common.Utilities.GetSimilarColors(color, NColorVariations);
                 // The shade index carries on from CPOUs into variables and advances only for items
                 // actually drawn, so neighbouring visible items get different shades.
                 int cpouIx = 0;
@@ -286,7 +286,7 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
             var m = _mappedRects.GetAt(p);
             if (m != null)
             {
-                var size = Utilities.FormatByteValue(m.Size);
+                var size = Common.Utilities.FormatByteValue(m.Size);
                 var s = String.Format("{0} {1}",m.Name, size);
                 // The tooltip is set only when its text changes, so it is not reset on every move;
                 // where nothing is hit, the old text stays.
@@ -306,7 +306,7 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
             set
             {
                 var oldValue = _zoom;
-                _zoom = value.Clamp(MinZoom, MaxZoom);
+                _zoom = Common.Utilities.Clamp(value, MinZoom, MaxZoom);
                 if (_zoom != oldValue)
                 {
                     Redraw();
@@ -328,7 +328,7 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
             set
             {
                 var oldValue = _viewOffset;
-                _viewOffset = value.Clamp(0, 1); 
+                _viewOffset = Common.Utilities.Clamp(value, 0, 1); 
                 if (_viewOffset != oldValue)
                 {
                     Redraw();

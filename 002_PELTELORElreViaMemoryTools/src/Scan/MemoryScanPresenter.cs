@@ -36,7 +36,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Scan
 			_view.SetEnabled(isOnline);
 			var guid = APEnvironment.Engine.Projects.PrimaryProject?.ActiveApplication;
 			var availableAreas = guid != null
-				? Utilities.GetAreaList2(guid.Value).Select(a => a.Index)
+				? Common.Utilities.GetAreaList2(guid.Value, true).Select(a => a.Index)
 				: Enumerable.Empty<Int32>();
 			_view.SetAvailableAreas(availableAreas);
 		}
@@ -103,7 +103,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Scan
 			AreaId = areaId;
 		}
 
-		public IEnumerable<IArea> GetSelectedAreas() => Utilities.GetAreaList2(MemoryChecker.GetActiveOnlineApp().ApplicationGuid).Where(a => AreaId < 0 || AreaId == a.Index);
+		public IEnumerable<IArea> GetSelectedAreas() => Common.Utilities.GetAreaList2(MemoryChecker.GetActiveOnlineApp(true).ApplicationGuid, true).Where(a => AreaId < 0 || AreaId == a.Index);
 
 		public void RunScan()
 		{
@@ -114,7 +114,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Scan
 				return;
 			}
 
-			var onlineApp = MemoryChecker.GetActiveOnlineApp();
+			var onlineApp = MemoryChecker.GetActiveOnlineApp(true);
 
 			if (onlineApp == null || !onlineApp.IsLoggedIn)
 				return;
@@ -169,7 +169,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Scan
 		public void GotoMemoryPosition(ScannedPosition position)
 		{
 			var cmd = APEnvironment.Engine.CommandManager.GetBatchCommand("view", "memory");
-			cmd?.ExecuteBatch(position.AreaId.ToString(), position.Offset.ToString());
+			cmd?.ExecuteBatch(new[] { position.AreaId.ToString(), position.Offset.ToString() });
 		}
 	}
 }

@@ -16,6 +16,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Scan
 
 		public override String ToString() => String.Format(Strings.AddressText, AreaId, Offset.ToString("X"));
 
-		public String ToString(Int32 pointerSize) => String.Format(Strings.AddressText, AreaId, String.Format(Utilities.GetAddressFormat(pointerSize), Offset));
+		public String ToString(Int32 pointerSize) => String.Format(Strings.AddressText, AreaId, String.Format(Common.Utilities.GetAddressFormat(pointerSize), Offset));
 	}
 }

@@ -1,4 +1,3 @@
-using PELTELOR.ElreVia.Core.Fonts;
 using PELTELOR.ElreVia.Core.Objects;
 using PELTELOR.ElreVia.Core.Messages;
 

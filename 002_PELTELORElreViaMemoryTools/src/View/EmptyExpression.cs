@@ -2,7 +2,6 @@ namespace PELTELOR.ElreVia.MemoryTools.View {
 	using System;
 	using PELTELOR.ElreVia.Core;
 	using PELTELOR.ElreVia.Core.LanguageModel;
-	using PELTELOR.ElreVia.Core.MessageHandling;
 
 	/// <summary>
 	/// For the memory variable

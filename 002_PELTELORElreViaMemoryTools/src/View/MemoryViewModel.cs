@@ -7,20 +7,15 @@ using System.Reflection;
 using System.Windows.Forms;
 
 using PELTELOR.ElreVia.Core;
-using PELTELOR.ElreVia.Core.Engine;
 using PELTELOR.ElreVia.Core.LanguageModel;
 using PELTELOR.ElreVia.Core.Objects;
 using PELTELOR.ElreVia.Core.Online;
-using PELTELOR.ElreVia.Core.View;
-using PELTELOR.ElreVia.CompilerUtilities;
 using PELTELOR.ElreVia.MemoryTools.Common;
-using PELTELOR.ElreVia.MemoryTools.Common.ViewData;
+using static PELTELOR.ElreVia.MemoryTools.Common.ViewData;
 using PELTELOR.ElreVia.Utilities;
 using PELTELOR.ElreVia.ApplicationObject;
 using PELTELOR.ElreVia.LanguageModelUtilities;
 using PELTELOR.ElreVia.InputAssistant;
-using PELTELOR.ElreVia.Core.View.Help;
-using PELTELOR.ElreVia.Settings;
 
 namespace PELTELOR.ElreVia.MemoryTools.View
 {
@@ -69,7 +64,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
         IArea[] _areas;
         int _nColumns;
 
-        LList<ApplicationOption> _applicationOptions;
+        LList<ViewData.ApplicationOption> _applicationOptions;
         LList<ColumnOption> _columnOptions;
         LList<AreaOption> _areaOptions;
 
@@ -98,7 +93,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 
         void UpdateApplicationList()
         {
-            _applicationOptions = new LList<ApplicationOption>();
+            _applicationOptions = new LList<ViewData.ApplicationOption>();
             bool activeApplicationExists = false;
             foreach (var ao in Common.Utilities.CollectApplications())
             {
@@ -189,7 +184,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
         /// <summary>
         /// List of all available application options
         /// </summary>
-        public LList<ApplicationOption> Applications { get { return _applicationOptions; } }
+        public LList<ViewData.ApplicationOption> Applications { get { return _applicationOptions; } }
 
         /// <summary>
         /// GUID of the active (selected) application
@@ -662,7 +657,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
                         {
                             ChangedByte changedByte = _writeList[currentOffset];
                             dt = changedByte.Value;
-                            if (changedByte.Changed == false)
+                            if (changedByte.Changed == NibbleChanged.None)
                             {
                                 _writeList.Remove(currentOffset);
                             }

@@ -1,10 +1,6 @@
 namespace PELTELOR.ElreVia.MemoryTools.View {
 	using System;
-	using PELTELOR.ElreVia.Core.Applications;
-	using PELTELOR.ElreVia.Core.Compiler;
-	using PELTELOR.ElreVia.Core.Debug;
 	using PELTELOR.ElreVia.Core.LanguageModel;
-	using PELTELOR.ElreVia.Core.MessageHandling;
 
 	internal class VarRef : IVarRef {
 		private System.Guid _appGuid;
