@@ -348,6 +348,8 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
     int GetGranularity(IPrecompileContext precompileContext, ICompiledType type);
     byte[] GetInitializationBlob(IScope5 scope, bool bMotorola, IVariable variable, out IRelocationList2 relocations);
     IVarRef GetVarReference(string stExpression);
+    /// <summary>Parses an expression such as a literal (DINT#5, 16#FF, 'text').</summary>
+    IExpression ParseExpression(string stExpression);
   }
   public interface ILanguageModelManager21 : ILanguageModelManager { }
   public interface ILanguageModelManager29 : ILanguageModelManager21 { }

@@ -73,26 +73,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
             return size >= 8 ? ulong.MaxValue : (1UL << (8 * size)) - 1;
         }
 
-        protected static long SignExtend(ulong value, int size)
-        {
-            return size >= 8 || (value & (1UL << (8 * size - 1))) == 0 ? (long)value : (long)(value | ~Mask(size));
-        }
-
-        protected static bool TryGetInteger(IExpression expression, IScope scope, out long value)
-        {
-            var literal = expression == null ? null : expression.Literal(scope);
-            value = 0;
-            if (literal == null)
-                return false;
-            if (literal.KindOf == KindOfLiteral.Signed)
-                value = literal.SignedLong;
-            else if (literal.KindOf == KindOfLiteral.Unsigned)
-                value = (long)literal.UnsignedLong;
-            else
-                return false;
-            return true;
-        }
-
         /// <summary>
         /// The ids encoded in the names of the variables located at the address.
         /// </summary>

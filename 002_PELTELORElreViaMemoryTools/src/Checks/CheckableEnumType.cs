@@ -31,6 +31,21 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
             }
         }
 
+        static bool TryGetInteger(IExpression expression, IScope scope, out long value)
+        {
+            var literal = expression.Literal(scope);
+            value = 0;
+            if (literal == null)
+                return false;
+            if (literal.KindOf == KindOfLiteral.Signed)
+                value = literal.SignedLong;
+            else if (literal.KindOf == KindOfLiteral.Unsigned)
+                value = (long)literal.UnsignedLong;
+            else
+                return false;
+            return true;
+        }
+
         public override bool Check(byte[] data)
         {
             return _values == null || _values.Count == 0 || _values.Contains(Read(data, 0, Size))

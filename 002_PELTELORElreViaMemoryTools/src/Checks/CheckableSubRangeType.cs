@@ -4,7 +4,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
 {
     internal class CheckableSubRangeType : Checkable
     {
-        readonly bool _boundsKnown;
         readonly long _lower;
         readonly long _upper;
 
@@ -12,16 +11,24 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
             ISubrangeType2 type, IScope5 scope)
             : base(context, name, area, offset, size)
         {
-            _boundsKnown = TryGetInteger(type.LowerBound, scope, out _lower) && TryGetInteger(type.UpperBound, scope, out _upper);
+            _lower = type.LowerBound;
+            _upper = type.UpperBound;
         }
 
         public override bool Check(byte[] data)
         {
             var raw = Read(data, 0, Size);
-            // a negative lower bound implies a signed base type
-            bool inRange = !_boundsKnown || (_lower < 0
-                ? SignExtend(raw, Size) >= _lower && SignExtend(raw, Size) <= _upper
-                : raw >= (ulong)_lower && raw <= (ulong)_upper);
+            // a negative lower bound implies a signed base type, otherwise bounds and value are unsigned
+            bool inRange;
+            if (_lower < 0)
+            {
+                var value = Size >= 8 || (raw & (1UL << (8 * Size - 1))) == 0 ? (long)raw : (long)(raw | ~Mask(Size));
+                inRange = value >= _lower && value <= _upper;
+            }
+            else
+            {
+                inRange = raw >= (ulong)_lower && raw <= (ulong)_upper;
+            }
             return inRange || Report(CheckMessageIDs.WrnSubrangeNotInRange, Strings.WrnSubrangeNotInRange);
         }
     }

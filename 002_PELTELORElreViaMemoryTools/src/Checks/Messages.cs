@@ -31,8 +31,12 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
             _messages.Add(new MemoryCheckMessage(Severity.WARNING, text, (uint)id, area, offset, size));
         }
 
+        /// <summary>
+        /// Replaces the messages of the previous check in the message storage.
+        /// </summary>
         public static void Show()
         {
+            APEnvironment.MessageStorage.ClearMessages(MemoryToolsMessageCategory.Instance);
             foreach (var message in _messages)
                 APEnvironment.MessageStorage.AddMessage(MemoryToolsMessageCategory.Instance, message);
             _messages.Clear();

@@ -31,6 +31,16 @@ namespace PELTELOR.ElreVia.MemoryTools.Scan
 			_view = view;
 		}
 
+		public void Initialize()
+		{
+			_view.SetAvailableTypes(new[] { TypeClass.T_BOOL, TypeClass.T_BYTE, TypeClass.T_WORD, TypeClass.T_DWORD, TypeClass.T_LWORD,
+				TypeClass.T_SINT, TypeClass.T_INT, TypeClass.T_DINT, TypeClass.T_LINT, TypeClass.T_REAL, TypeClass.T_LREAL,
+				TypeClass.T_STRING, TypeClass.T_WSTRING });
+			_view.SetAvailableAlignment(new[] { 1, 2, 4, 8 });
+			_applicationOnlineSubject.Subscribe(UpdateApplicationOnline);
+			UpdateApplicationOnline(ApplicationOnlineSubject.IsActiveApplicationOnline);
+		}
+
 		private void UpdateApplicationOnline(Boolean isOnline)
 		{
 			_view.SetEnabled(isOnline);
