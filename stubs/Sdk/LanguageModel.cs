@@ -96,6 +96,7 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
     IDataManager4 GetDataManager();
     bool IsUpToDate(out bool bModified);
     string GetLibraryNamespace(string stLibraryPath);
+    IVirtualFunctionTable2 GetVirtualFunctionTable(int signatureId);
   }
   public interface ICompileContext8 : ICompileContext { }
   public interface ICompileContext10 : ICompileContext8 { }
@@ -133,6 +134,8 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
     ICompiledType Type { get; }
     ICompiledType OriginalType { get; }
     IDataLocation DataLocation { get; }
+    /// <summary>The initial value as declared, or null.</summary>
+    IExpression Initial { get; }
     bool HasFlag(VarFlag flag);
     bool HasAttribute(string stName);
     string GetAttributeValue(string stName);
@@ -223,6 +226,8 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
   public interface IExpression
   {
     ICompiledType Type { get; }
+    /// <summary>The constant value of the expression, or null where it is none.</summary>
+    ILiteralValue Literal(IScope scope);
   }
   public interface IExpression5 : IExpression { }
 
@@ -286,6 +291,8 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
 
   public interface IVirtualFunctionTable2
   {
+    /// <summary>The signature id of the method in each slot, -1 for an empty slot.</summary>
+    int[] MethodIds { get; }
     int GetInterfaceOffsetInInstance(int interfaceId, ICompileContext compileContext);
   }
 
