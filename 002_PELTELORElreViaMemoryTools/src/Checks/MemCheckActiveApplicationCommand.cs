@@ -82,7 +82,10 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
 
             IOnlineApplication selectedApp = MemoryChecker.GetActiveOnlineApp(false);
 
-            MemoryChecker.CheckOnlineApp(selectedApp);
+            if (selectedApp == null)
+                Messages.Show();
+            else
+                MemoryChecker.CheckOnlineApp(selectedApp);
         }
 
         #endregion

@@ -828,9 +828,8 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                     _progress.Finish();
                 }
                 _progress = null;
+                Messages.Show();
             }
-
-            Messages.Show();
         }
 
         public bool IsValidAddress(ulong address)
