@@ -530,7 +530,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 				}
 				else
 				{
-					_errorProvider.SetError(_cbOffset, string.Format(Strings.ErrInvalidAddress, _cbOffset.Text));
+					_errorProvider.SetError(_cbOffset, string.Format(Strings.ErrInvalidAddress, _cbOffset.Text, _cbArea.Text));
 					return;
 				}
 			}
