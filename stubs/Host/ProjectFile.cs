@@ -114,6 +114,7 @@ namespace ElreVia.Host
           Parent = (int)ProjectFile.Int(e, "parent", -1), BaseType = ProjectFile.Str(e, "type", "INT"),
           Interfaces = ProjectFile.Str(e, "interfaces", "").Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray(),
           Library = ProjectFile.Str(e, "library", ""), Hidden = ProjectFile.Bool(e, "hidden", false), Size = (int)ProjectFile.Int(e, "size", -1),
+          Flags = ProjectFile.Str(e, "flags", ""),
           Attributes = ProjectFile.Attributes(e),
           Vars = e.Elements("Var").Select((v, i) => new VarInfo
           {
@@ -142,14 +143,15 @@ namespace ElreVia.Host
 
   public class SegmentInfo { public int Area; public long Address; public long Size; public long Allocated; public long MaxContiguous; public string Flags; public List<Tuple<long, long>> Gaps; }
 
-  /// <summary>Kind: Program, Function, Fb, Method, Interface, Struct, Enum, Gvl.</summary>
+  /// <summary>Kind: Program, Function, Fb, Method, Interface, Struct, Enum, Gvl, Union, Alias. Flags: further SignatureFlag names (Interface, Macro).</summary>
   public class SignatureInfo
   {
     public int Id; public string Name; public string Kind; public Guid ObjectGuid; public int Base; public int Parent; public int[] Interfaces;
-    public string BaseType; public string Library; public bool Hidden; public int Size; public Dictionary<string, string> Attributes; public List<VarInfo> Vars;
+    public string BaseType; public string Library; public bool Hidden; public int Size; public string Flags; public Dictionary<string, string> Attributes; public List<VarInfo> Vars;
   }
 
-  /// <summary>Area -1: the offset is relative to the instance. Init: a literal, an enum value's name, or @area:offset for an address.</summary>
+  /// <summary>Area -1: the offset is relative to the instance. Init: a literal, an enum value's name, @area:offset for an address,
+  /// @pou:signatureId for the code address of a compiled POU; for an array the elements' values separated by commas.</summary>
   public class VarInfo
   {
     public int Id; public string Name; public string Type; public int Area; public int Offset; public string Init;

@@ -16,7 +16,7 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
   public enum AttributeScope { None = 0, Field = 1, DeclarationVariable = 2, Signature = 4 }
 
   [Flags]
-  public enum DataSegmentFlags { None = 0, Code = 1, fCode = 1, AppSegment = 2, Remanent = 4, Reserved = 8, All = 15 }
+  public enum DataSegmentFlags { None = 0, Code = 1, AppSegment = 2, Remanent = 4, Reserved = 8, fCode = 16, All = 31 }
 
   public enum TypeClass
   {

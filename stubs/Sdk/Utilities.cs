@@ -40,6 +40,7 @@ namespace PELTELOR.ElreVia.Utilities
     public LStringBuilder() { _sb = new StringBuilder(); }
     public LStringBuilder(string value) { _sb = new StringBuilder(value); }
     public LStringBuilder Append(object value) { _sb.Append(value); return this; }
+    public LStringBuilder Append(char[] value) { _sb.Append(value); return this; }
     public LStringBuilder AppendLine(string value = "") { _sb.AppendLine(value); return this; }
     public LStringBuilder AppendFormat(string format, params object[] args) { _sb.AppendFormat(format, args); return this; }
     public int Length { get => _sb.Length; set => _sb.Length = value; }

@@ -206,7 +206,9 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
             if (!GetAreaOffset(address, out areaToFind, out offsetToFind))
                 yield break;
 
-            var root = _lazyRoots.Value[areaToFind];
+            VariableIntervalMap root;
+            if (!_lazyRoots.Value.TryGetValue(areaToFind, out root))
+                yield break;
 
             foreach (var signatureAndVariable in root.Intersecting(offsetToFind))
             {
