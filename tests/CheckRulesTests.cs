@@ -82,7 +82,7 @@ namespace ElreVia.Tests
     [Fact]
     public void InterfaceAndVFTablePointersMustPointToTheirEntries()
     {
-      Ctx.Vars[0x1020] = new[] { new VarEntry("fb.__INTERFACEPOINTER__7", null) };
+      Ctx.Vars[0x1020] = new[] { new VarEntry("__INTERFACEPOINTER__7", null) };
       Ctx.Vars[0x1040] = new[] { new VarEntry("VFTABLE__7", null) };
       Assert.True(Check(new CheckableInterfacePointer(Ctx, "i", 1, 0, 4, 4, 9), Le(0x1020)));
       Assert.False(Check(new CheckableInterfacePointer(Ctx, "i", 1, 0, 4, 4, 5), Le(0x1020)));
