@@ -92,7 +92,7 @@ namespace PELTELOR.ElreVia.Utilities
   /// <summary>File access as the IDE grants it; here plain file access.</summary>
   public static class AuthFile
   {
-    public static bool Exists(string path) => File.Exists(path);
+    public static bool Exists(string path) => File.Exists(path) || Directory.Exists(path);
     public static void Delete(string path) => File.Delete(path);
     public static FileAttributes GetAttributes(string path) => File.GetAttributes(path);
     public static void WriteAllLines(string path, IEnumerable<string> lines) => File.WriteAllLines(path, lines);

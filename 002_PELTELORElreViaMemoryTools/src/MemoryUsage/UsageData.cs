@@ -867,7 +867,7 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
             string[] lines = ToCSV();
             // An existing target is removed first; a path naming a directory is refused with an
             // ArgumentException instead of being deleted.
-            if (AuthFile.Exists(path) || Directory.Exists(path))
+            if (AuthFile.Exists(path))
             {
                 if ((AuthFile.GetAttributes(path) & FileAttributes.Directory) != 0)
                 {
