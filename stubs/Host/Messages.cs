@@ -39,9 +39,9 @@ namespace ElreVia.Host
         Console.WriteLine("Error: " + message);
     }
 
-    /// <summary>The message's columns: category text, severity, prefix and number, text.</summary>
+    /// <summary>The message's columns: category text, severity, prefix and number, text on one line.</summary>
     public static string[] Columns(IMessageCategory category, IMessage message) =>
-      new[] { category?.Text, message.Severity.ToString(), (message as IMessage2)?.Prefix + (message as IMessage2)?.Number, message.Text };
+      new[] { category?.Text, message.Severity.ToString(), (message as IMessage2)?.Prefix + (message as IMessage2)?.Number, message.Text?.Replace("\r", "").Replace("\n", " ") };
 
     public static string Format(IMessageCategory category, IMessage message) => string.Join("\t", Columns(category, message));
   }
