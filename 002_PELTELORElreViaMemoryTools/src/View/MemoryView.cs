@@ -623,6 +623,10 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 					}
 				}
 
+				_txtMemory.SelectAll(); // a text equal to the last one keeps its colours: clear them
+				_txtMemory.SelectionColor = _txtMemory.ForeColor;
+				_txtMemory.SelectionBackColor = _txtMemory.BackColor;
+
 				foreach (int index in changedIndices)
 				{
 					_txtMemory.Select(index, 2);
@@ -905,6 +909,8 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 			string charStr = new KeysConverter().ConvertToString(e.KeyData);
 			charStr = charStr.Replace("NumPad", "");
 			charStr = charStr.Replace("Shift+", "");
+			if (e.KeyData >= Keys.D0 && e.KeyData <= Keys.D9) // some runtimes name the digit keys "D0".."D9"
+				charStr = ((char)e.KeyData).ToString();
 
 			if (charStr.Length > 1 || !Common.Utilities.IsHexChar(charStr[0]))
 				return;
@@ -952,13 +958,13 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 			{
 				GlobalState.hideHiddenSymbols = false;
 				if (_cbOffset.Items != null && _cbOffset.Items.Count > 0)
-					_cbOffset.SelectedIndex = 0;
+					_cbOffset.Text = _cbOffset.GetItemText(_cbOffset.Items[0]); // SelectedIndex = 0 may keep the typed text
 			}
 			else if (_cbOffset.Text == disableDebugMode)
 			{
 				GlobalState.hideHiddenSymbols = true;
 				if (_cbOffset.Items != null && _cbOffset.Items.Count > 0)
-					_cbOffset.SelectedIndex = 0;
+					_cbOffset.Text = _cbOffset.GetItemText(_cbOffset.Items[0]); // SelectedIndex = 0 may keep the typed text
 			}
 		}
 
