@@ -12,11 +12,7 @@ namespace PELTELOR.ElreVia.Core.Components
   }
 
   /// <summary>Marks a released type of the SDK; no behaviour.</summary>
-  public class ReleasedAttribute : Attribute { }
-  public sealed class ReleasedClassAttribute : ReleasedAttribute { }
-  public sealed class ReleasedInterfaceAttribute : ReleasedAttribute { }
-  public sealed class ReleasedDelegateAttribute : ReleasedAttribute { }
-  public sealed class ReleasedEnumAttribute : ReleasedAttribute { }
-  public sealed class ReleasedStructAttribute : ReleasedAttribute { }
-  public sealed class ReleasedMemberAttribute : ReleasedAttribute { }
+  public sealed class ReleasedClassAttribute : Attribute { }
+  public sealed class ReleasedInterfaceAttribute : Attribute { }
+  public sealed class ReleasedDelegateAttribute : Attribute { }
 }
