@@ -126,6 +126,15 @@ namespace ElreVia.Tests
     }
 
     [Fact]
+    public void CheckLeavesOutAnAreaWhoseStartReadsAsZero()
+    {
+      Open(false, true, Modified("start=\"0x10000000\"", "start=\"0\"", "area=\"1\" offset=\"0x110\"", "area=\"0\" offset=\"0x110\""));
+      Run(Check);
+      Assert.Equal(SampleFindings.Where(f => f.Item2 != 0).OrderBy(f => f), Found()); // area 0 holds code and GVL.g_nCycles
+      Assert.Contains(Texts(), t => System.Text.RegularExpressions.Regex.IsMatch(t, "^" + string.Format(Strings.InfoNItemsCheckedMErrors, @"\d+", 7) + "$"));
+    }
+
+    [Fact]
     public void ActivatedFindingOpensTheMemoryViewAtItsSegmentMarkedSuspicious()
     {
       Open(true, true);

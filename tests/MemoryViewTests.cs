@@ -170,6 +170,19 @@ namespace ElreVia.Tests
     }
 
     [Fact]
+    public void ViewFollowsTheApplicationStateAfterItsHandleIsRecreated()
+    {
+      OpenView();
+      int destroyed = 0;
+      view.HandleDestroyed += (s, e) => destroyed++;
+      Call(view, "RecreateHandle");
+      Assert.Equal(1, destroyed);
+      Assert.True(Control<Button>("_btnReadMemory").Enabled);
+      Session.Logout();
+      Assert.False(Control<Button>("_btnReadMemory").Enabled);
+    }
+
+    [Fact]
     public void ViewMemoryWithAreaAndOffsetLoadsThatPosition()
     {
       OpenView(null, "view", "memory", "1", "32");

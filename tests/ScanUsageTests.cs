@@ -65,6 +65,20 @@ namespace ElreVia.Tests
     }
 
     [Fact]
+    public void ScanWithoutAValueOrATypeAsksForThem()
+    {
+      Open(false, true);
+      var presenter = (MemoryScanPresenter)typeof(MemoryScan).GetProperty("Presenter", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(new MemoryScan());
+      var refused = ScanStrings.ErrorsInForm + Environment.NewLine + ScanStrings.GenericInvalidValueExpression;
+      presenter.RunScan();
+      Assert.Equal(refused, Session.MessageStorage.Errors.Last());
+      presenter.SetType(TypeClass.T_BYTE);
+      Session.MessageStorage.Errors.Clear();
+      presenter.RunScan();
+      Assert.Equal(refused, Session.MessageStorage.Errors.Single());
+    }
+
+    [Fact]
     public void ScanValuesParseToTheirTypesAndBytes()
     {
       Open(false, false);
@@ -96,6 +110,7 @@ namespace ElreVia.Tests
       Assert.Equal((TypeClass.T_WSTRING, "57006900"), Scan("\"Wi\""));
       Assert.Equal((TypeClass.T_WSTRING, "00570069"), Scan("\"Wi\"", order: ByteOrder.Motorola));
       Assert.Equal((TypeClass.T_STRING, string.Format(ScanStrings.CastingError, "abc", "T_INT")), Scan("'abc'", TypeClass.T_INT));
+      Assert.Equal((TypeClass.T_INT, string.Format(ScanStrings.CastingError, 300, "T_BYTE")), Scan("300", TypeClass.T_BYTE));
       foreach (var invalid in new[] { "", "16#XYZ", "1.2.3", "'open" })
       {
         Assert.Null(scanner.ParseScanExpression(invalid, out var error));

@@ -77,6 +77,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
             if ((dataRead == 0) && Common.Utilities.IsCoreDump(app) && (DataSegmentFlags.fCode == Area.Flags))
             {
                 this._data = this.SimulateCodeAreaFromReferenceContext(context);
+                _areaOffset = 0; // the simulated code covers the whole area
                 return;
             }
 

@@ -88,7 +88,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
 
         public bool CheckValue(string value, Core.LanguageModel.AttributeScope scope, Core.LanguageModel.ISignature signature, Core.LanguageModel.IVariable variable, out string error)
         {
-            if (!validValuesAndDescriptions.ContainsKey(value))
+            if (value == null || !validValuesAndDescriptions.ContainsKey(value))
             {
                 LStringBuilder sb = new LStringBuilder();
                 sb.AppendFormat(Strings.ErrAttrInvalidValue, value == null ? "" : value, Name);

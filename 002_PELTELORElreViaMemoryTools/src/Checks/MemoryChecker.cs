@@ -171,7 +171,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                 if (blobInitSign != null)
                 {
                     var initSig = comcon.GetCompiledPOUById(blobInitSign.Id);
-                    if (initSig.CompiledCode != null)
+                    if (initSig != null && initSig.CompiledCode != null)
                     {
                         ct = CheckableConstBlob.CreateForCPOU(this, name, area, offset, size, initSig, 0);
                     }
@@ -423,9 +423,9 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                 }
                 else
                 {
-                    if (var.DataLocation.Area == 65535)
+                    if (var.DataLocation.Area == 65535 || !_areaStartAddresses.ContainsKey(var.DataLocation.Area))
                     {
-                        // auto area variables
+                        // auto area variables and areas skipped for an invalid start address
                         continue;
                     }
                     address = GetAbsoluteAddress((int)var.DataLocation.Area, var.DataLocation.Offset);
@@ -534,7 +534,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                 return true;
             }
 
-            if (GlobalState.hideHiddenSymbols  && var.HasAttribute("memory_check"))
+            if (var.HasAttribute("memory_check"))
             {
                 if (var.GetAttributeValue("memory_check") ==
                     MemoryCheckAttributeValue.ignore.ToString())
@@ -644,7 +644,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                             // e.g. cp is an sub-instance of a function block
                             // can't check instance code location here, need to check from the outside
                         }
-                        else
+                        else if (_areas.ContainsKey(codeArea)) // areas skipped for an invalid start address aren't read
                         {
                             int codeOffset = codeLocation.Offset;
 

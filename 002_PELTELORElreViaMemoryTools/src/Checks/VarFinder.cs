@@ -214,7 +214,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
             {
                 IScope scope = _compileContext.CreateIScope(signatureAndVariable.Signature.Id);
                 if (scope == null)
-                    break;
+                    continue;
 
                 int offset;
                 ICompiledType ct;
@@ -304,7 +304,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
             {
                 IScope scope = _compileContext.CreateIScope(sign.Id);
                 if (scope == null)
-                    break;
+                    continue;
 
                 foreach (_IVariable var in sign.AllVariables)
                     if (var.DataLocation != null && var.CompiledType != null && !var.DataLocation.IsRelativ)

@@ -312,7 +312,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 				}
 				#region Topic:[MemoryTools.FRESH_AddressInfo]
 				// Check the misc types of AddresInfo down there... 
-				if (varRef is IComplexAddressInfo)
+				if (varRef.AddressInfo is IComplexAddressInfo)
 				{
 					return false;
 				}

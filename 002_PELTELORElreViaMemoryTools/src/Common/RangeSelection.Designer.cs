@@ -165,17 +165,19 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 					int x = startX + (width - size.Width) / 2;
 					Rectangle rect = new Rectangle(x, 0, size.Width, height);
 					gfx.FillRectangle(brush, rect);
-					using (Pen pen = new Pen(RangeColor, LineThickness))
+					using (Pen pen = new Pen(RangeOutlineColor, LineThickness))
 					{
 						gfx.DrawRectangle(pen, rect);
 					}
 				}
 				using (SolidBrush brush2 = new SolidBrush(LabelColor))
 				{
-					StringFormat format = new StringFormat();
-					format.Alignment = StringAlignment.Center;
-					Rectangle layoutRectangle = new Rectangle(startX, top, width, height);
-					gfx.DrawString(label, LabelFont, brush2, layoutRectangle, format);
+					using (StringFormat format = new StringFormat())
+					{
+						format.Alignment = StringAlignment.Center;
+						Rectangle layoutRectangle = new Rectangle(startX, top, width, height);
+						gfx.DrawString(label, LabelFont, brush2, layoutRectangle, format);
+					}
 				}
 			}
 		}
@@ -227,7 +229,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 			_mouseDragState.Section = section;
 			if (section == Section.MiddleSection)
 			{
-				_mouseDragState.DragStart = Utilities.InverseLerp(e.Location.X, 0.0, this.ClientSize.Width);
+				_mouseDragState.DragStart = Utilities.InverseLerp(e.Location.X, XOffset, XOffset + TotalWidth);
 			}
 		}
 
@@ -238,8 +240,8 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 
 		private Section GetSection(int x)
 		{
-			int startX = (int)(RangeStart * (double)this.ClientSize.Width);
-			int rangeWidth = (int)(RangeEnd * (double)this.ClientSize.Width) - startX;
+			int startX = XOffset + (int)(RangeStart * (double)TotalWidth);
+			int rangeWidth = XOffset + (int)(RangeEnd * (double)TotalWidth) - startX;
 			int middleStart = startX + rangeWidth / 3;
 			int middleEnd = startX + 2 * rangeWidth / 3;
 			Section result;
@@ -265,7 +267,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 		{
 			if (_mouseDragState.IsDown)
 			{
-				double position = Utilities.InverseLerp(e.Location.X, 0.0, this.ClientSize.Width);
+				double position = Utilities.InverseLerp(e.Location.X, XOffset, XOffset + TotalWidth);
 				switch (_mouseDragState.Section)
 				{
 					case Section.StartSection:

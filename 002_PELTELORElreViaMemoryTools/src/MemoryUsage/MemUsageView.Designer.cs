@@ -25,6 +25,10 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                APEnvironment.Engine.Projects.PrimaryProjectSwitched -= Projects_PrimaryProjectSwitched;
+            }
             base.Dispose(disposing);
         }
 

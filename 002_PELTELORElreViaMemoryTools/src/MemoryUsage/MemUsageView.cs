@@ -31,8 +31,8 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
         {
             InitializeComponent();
 
-            // Keeps the view following the primary project while it stays open; the handler
-            // reloads data for whichever application is active after the switch.
+            // Keeps the view following the primary project while it stays open (Dispose removes the
+            // handler); the handler reloads data for whichever application is active after the switch.
             APEnvironment.Engine.Projects.PrimaryProjectSwitched += new PrimaryProjectSwitchedEventHandler(Projects_PrimaryProjectSwitched);
 
 

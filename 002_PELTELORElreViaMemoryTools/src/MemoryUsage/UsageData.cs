@@ -681,13 +681,13 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
 
         internal static bool InAreaAfterShrinking(IMemoryItem item, AreaInfo area)
         {
-            // Compares inclusive last addresses: an area at 0 with size 0x1000 ends at 0xFFF, so
-            // an item at 0xF00 with size 0x200, ending at 0x10FF, is rejected, while one with size
-            // 0x100, ending at 0xFFF, is kept.
-            ulong maxAreaAddress = area.StartAddress + area.Size - 1;
-            ulong maxItemAddress = item.StartAddress + item.Size - 1;
+            // Compares exclusive ends: an area at 0 with size 0x1000 ends before 0x1000, so an
+            // item at 0xF00 with size 0x200, ending before 0x1100, is rejected, while one with size
+            // 0x100, ending before 0x1000, is kept; an area of size 0 keeps nothing.
+            ulong areaEnd = area.StartAddress + area.Size;
+            ulong itemEnd = item.StartAddress + item.Size;
 
-            return item.StartAddress <= maxAreaAddress &&  maxItemAddress <= maxAreaAddress;
+            return item.StartAddress < areaEnd && itemEnd <= areaEnd;
         }
 
 

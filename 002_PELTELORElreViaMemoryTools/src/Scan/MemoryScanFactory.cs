@@ -39,7 +39,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Scan
 		{
 			get
 			{
-				return Strings.MemoryScanDescription;
+				return Strings.MemoryScanCaption;
 			}
 		}
 

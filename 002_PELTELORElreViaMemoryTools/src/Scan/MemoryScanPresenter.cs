@@ -82,14 +82,15 @@ namespace PELTELOR.ElreVia.MemoryTools.Scan
 
 		private void CheckForErrors()
 		{
+			String conversionError = null;
 			if (Value != null)
 			{
 				if (Type != null)
 				{
-					var conversionError = _scanner.IsConvertible(Value, Type.Value);
-					SetError(MemoryScanViewElement.Type, conversionError);
+					conversionError = _scanner.IsConvertible(Value, Type.Value);
 				}
 			}
+			SetError(MemoryScanViewElement.Type, conversionError);
 		}
 
 		public void SetType(TypeClass? type)
@@ -117,9 +118,9 @@ namespace PELTELOR.ElreVia.MemoryTools.Scan
 
 		public void RunScan()
 		{
-			if (_errors.Any())
+			if (_errors.Any() || Value == null || Type == null)
 			{
-				var message = $"{Strings.ErrorsInForm}{Environment.NewLine}{String.Join(Environment.NewLine, _errors.Values)}";
+				var message = $"{Strings.ErrorsInForm}{Environment.NewLine}{String.Join(Environment.NewLine, _errors.Values.DefaultIfEmpty(Strings.GenericInvalidValueExpression))}";
 				APEnvironment.MessageService.Error(message, "MemoryScanError");
 				return;
 			}

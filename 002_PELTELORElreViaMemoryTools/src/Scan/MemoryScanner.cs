@@ -199,25 +199,25 @@ namespace PELTELOR.ElreVia.MemoryTools.Scan
 						return (Boolean)value;
 
 					case TypeClass.T_SINT:
-						return (SByte)AsLong(value);
+						return checked((SByte)AsLong(value));
 
 					case TypeClass.T_INT:
-						return (Int16)AsLong(value);
+						return checked((Int16)AsLong(value));
 
 					case TypeClass.T_DINT:
-						return (Int32)AsLong(value);
+						return checked((Int32)AsLong(value));
 
 					case TypeClass.T_LINT:
 						return AsLong(value);
 
 					case TypeClass.T_BYTE:
-						return (Byte)AsULong(value);
+						return checked((Byte)AsULong(value));
 
 					case TypeClass.T_WORD:
-						return (UInt16)AsULong(value);
+						return checked((UInt16)AsULong(value));
 
 					case TypeClass.T_DWORD:
-						return (UInt32)AsULong(value);
+						return checked((UInt32)AsULong(value));
 
 					case TypeClass.T_LWORD:
 						return AsULong(value);
@@ -238,7 +238,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Scan
 						return null;
 				}
 			}
-			catch (InvalidCastException)
+			catch (Exception e) when (e is InvalidCastException || e is OverflowException)
 			{
 				error = String.Format(Strings.CastingError, value, target.ToString().ToUpperInvariant());
 				return null;

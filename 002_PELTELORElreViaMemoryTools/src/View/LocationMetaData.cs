@@ -150,9 +150,9 @@ namespace PELTELOR.ElreVia.MemoryTools.View {
 						newSig = comcon.GetSignatureById(userdef.SignatureId) as ISignature6;
 						if (newSig != null && (!GlobalState.hideHiddenSymbols || !APEnvironment.LanguageModelMgr.IsHiddenSignature(newSig, GUIHidingFlags.Debug | GUIHidingFlags.ControlFlowMonitoring | GUIHidingFlags.Overlapping | GUIHidingFlags.CallStackWindow | GUIHidingFlags.MemoryWindow))) {
 							string newBaseName = baseName + "." + var.OrgName;
-							baseAreaIndex = areaIndex;
+							int newBaseAreaIndex = areaIndex;
 							ulong newBaseOffset = startAddress - areaStart;
-							AddVars(areaIndex, areaStart, memViewStart, memViewSize, comcon, scope, newSig, newBaseName, baseAreaIndex, newBaseOffset);
+							AddVars(areaIndex, areaStart, memViewStart, memViewSize, comcon, scope, newSig, newBaseName, newBaseAreaIndex, newBaseOffset);
 						}
 					}
 				}

@@ -222,8 +222,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 			if (!String.IsNullOrEmpty(_stLastAddressForCaretPosition))
 			{
 				// replace 0x with 16#
-				_stLastAddressForCaretPosition = _stLastAddressForCaretPosition.Replace("0x", "16#");
-				PutTextIntoClipboard(_stLastAddressForCaretPosition);
+				PutTextIntoClipboard(_stLastAddressForCaretPosition.Replace("0x", "16#"));
 			}
 		}
 
@@ -416,7 +415,9 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 
 		protected override void OnHandleDestroyed(EventArgs e)
 		{
-			DeRegisterEvents();
+			if (!RecreatingHandle)
+				DeRegisterEvents();
+			base.OnHandleDestroyed(e);
 		}
 
 		#endregion
@@ -662,8 +663,11 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 
 				UpdateButtonStates();
 			}
-			catch
+			catch (Exception ex)
 			{
+				_updatingMemoryView = false;
+				_txtMemory.Enabled = true;
+				APEnvironment.MessageService.Error(ex.Message, "MemoryViewError");
 				if (Debugger.IsAttached) Debugger.Break();
 			}
 		}

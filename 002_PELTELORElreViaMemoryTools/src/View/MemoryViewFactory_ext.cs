@@ -61,7 +61,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
         }
 
         /// <inheritdoc />
-        public string Name => APEnvironment.Engine.ResourceManager.GetString(typeof(Strings), "MemoryViewDescription");
+        public string Name => APEnvironment.Engine.ResourceManager.GetString(typeof(Strings), "MemoryViewCaption");
 
         /// <inheritdoc />
         public Icon SmallIcon => null;

@@ -364,8 +364,9 @@ namespace PELTELOR.ElreVia.MemoryTools.View
             {
                 DataWriter.WriteToOnlineApplication(APEnvironment.OnlineMgr.GetApplication(this.SelectedApplication), vv);
             }
-            catch
+            catch (Exception e)
             {
+                APEnvironment.MessageService.Error(e.Message, "MemoryViewDownloadError");
             }
         }
      
@@ -741,13 +742,13 @@ namespace PELTELOR.ElreVia.MemoryTools.View
                     if (saveFileDialog.ShowDialog() == DialogResult.OK)
                     {
                         string filename = saveFileDialog.FileName;
-                        AuthFileStream fileStream = new AuthFileStream(filename, FileMode.Create);
-                        BinaryWriter writer = new BinaryWriter(fileStream);
-                        writer.Write(_data);
-                        writer.Flush();
-                        fileStream.Flush();
-                        writer.Close(); 
-                        fileStream.Close();
+                        using (AuthFileStream fileStream = new AuthFileStream(filename, FileMode.Create))
+                        using (BinaryWriter writer = new BinaryWriter(fileStream))
+                        {
+                            writer.Write(_data);
+                            writer.Flush();
+                            fileStream.Flush();
+                        }
                         OptionsHelper.SavePath = Path.GetDirectoryName(filename);
                     }
                 }
@@ -938,7 +939,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
                 return false;
             nBytes = _data.Length;
             bytesPerLine = _nColumns * BYTES_PER_COLUMN;
-            nLines = Math.Max(nBytes, MAX_N_BYTES_TO_DUMP) / bytesPerLine;
+            nLines = (Math.Max(nBytes, MAX_N_BYTES_TO_DUMP) + bytesPerLine - 1) / bytesPerLine;
             return true;
         }
 

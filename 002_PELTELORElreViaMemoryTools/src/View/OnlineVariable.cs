@@ -517,7 +517,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 
                 if (varRef.GetFlag(VarRefFlag.HasMonitoringSideEffect)) return false;
 
-                if (varRef is IComplexAddressInfo) return false;
+                if (varRef.AddressInfo is IComplexAddressInfo) return false;
                 IAddressInfo addressInfo = varRef.AddressInfo;
                 if (addressInfo is IPropertyAddressInfo)
                 {
