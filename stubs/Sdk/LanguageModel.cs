@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace PELTELOR.ElreVia.Core.LanguageModel
 {
-  public enum ByteOrder { Intel = 0, LittleEndian = 0, Motorola = 1, BigEndian = 1 }
+  public enum ByteOrder { Intel = 0, Motorola = 1 }
 
   public enum KindOfLiteral { Boolean, Signed, Unsigned, Real, String }
 
@@ -20,21 +20,13 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
 
   public enum TypeClass
   {
-    T_BOOL, BOOL = T_BOOL,
-    T_BYTE, BYTE = T_BYTE,
-    T_WORD,
-    T_DWORD, Dword = T_DWORD,
-    T_LWORD,
+    T_BOOL, T_BYTE, T_WORD, T_DWORD, T_LWORD,
     T_SINT, T_INT, T_DINT, T_LINT,
     T_USINT, T_UINT, T_UDINT, T_ULINT,
     T_REAL, T_LREAL,
-    T_STRING, STRING = T_STRING,
-    T_WSTRING, WSTRING = T_WSTRING,
-    T_POINTER, POINTER = T_POINTER, Pointer = T_POINTER,
-    T_REFERENCE, REFERENCE = T_REFERENCE,
-    T_ARRAY, ARRAY = T_ARRAY, TYPE_ARRAY = T_ARRAY, cArrayType = T_ARRAY,
-    USERDEF, TYPE_USERDEF = USERDEF, cUserdefType = USERDEF,
-    ENUM, SUBRANGE,
+    T_STRING, T_WSTRING,
+    T_POINTER, T_REFERENCE, T_ARRAY,
+    USERDEF, ENUM, SUBRANGE,
     TYPE_VOID, PVoid,
     T_TIME, T_DATE, T_TOD, T_DT,
   }

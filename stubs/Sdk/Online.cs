@@ -8,13 +8,13 @@ namespace PELTELOR.ElreVia.Core.Online
 {
   public enum HitCountCondition { Always, Equal, GreaterEqual, Multiple }
 
-  /// <summary>The state of a monitored value; names that mean one thing share one value.</summary>
+  /// <summary>The state of a monitored value.</summary>
   public enum VarRefState
   {
-    InProgress = 0, UnknownValue = 0,
-    Valid = 1, Value = 1, Good = 1,
-    MonitoringSuspended = 2, None = 2,
-    Invalid = 3, Invalidated = 3,
+    InProgress = 0,
+    Valid = 1,
+    MonitoringSuspended = 2,
+    Invalid = 3,
   }
 
   public enum DeviceOperatingMode { None, Operational, HardwareTest, Debug, Maintenance }

@@ -165,7 +165,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
             if (CheckableConstBlob.ShouldPerformCheck(var, type, scope))
             {
                 ICheckable ct = null;
-                string blobSignName = string.Format( type.Class == TypeClass.ARRAY ? ConstArrayDataFormat : ConstantBlobInitFormat,  sign.Id, var.Id);
+                string blobSignName = string.Format( type.Class == TypeClass.T_ARRAY ? ConstArrayDataFormat : ConstantBlobInitFormat,  sign.Id, var.Id);
                 // find generated function for const blob initialization and take its code as the blob
                 var blobInitSign = comcon.GetSignature(blobSignName);
                 if (blobInitSign != null)
@@ -211,13 +211,13 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
 
             switch (type.Class)
             {
-                case TypeClass.BOOL:
+                case TypeClass.T_BOOL:
                     item = new CheckableBool(this, name, area, offset, size);
                     break;
-                case TypeClass.STRING:
+                case TypeClass.T_STRING:
                     item = new CheckableString(this, name, area, offset, size);
                     break;
-                case TypeClass.WSTRING:
+                case TypeClass.T_WSTRING:
                     item = new CheckableWString(this, name, area, offset, size);
                     break;
                 case TypeClass.ENUM:
@@ -241,8 +241,8 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                         }
                         break;
                     }
-                case TypeClass.POINTER:
-                case TypeClass.REFERENCE:
+                case TypeClass.T_POINTER:
+                case TypeClass.T_REFERENCE:
                     {
                         if (sign.Name == ImplicitFunctionPointerSignName)
                         {
@@ -333,7 +333,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                                         }
                                     }
                                 }
-                                else if (baseType.Class == TypeClass.POINTER)
+                                else if (baseType.Class == TypeClass.T_POINTER)
                                 {
                                     // this is an object reference to a pointer var where we don't know if the child
                                     // pointer is a pointer to some void type or an abstract object. The codegen only knows
@@ -341,7 +341,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                                     granularity = PointerSize;
                                     item = new CheckableDataPointer(this, name, area, offset, size, granularity, false);
                                 }
-                                else if (baseType.Class == TypeClass.BYTE)
+                                else if (baseType.Class == TypeClass.T_BYTE)
                                 {
                                     // pointers to BYTE are added like other data pointers with byte granularity
                                     granularity = 1;

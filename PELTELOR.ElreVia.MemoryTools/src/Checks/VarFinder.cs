@@ -99,7 +99,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
 
         IEnumerable<VarEntry> GetVarsForTypeAt(int areaToFind, int offsetToFind, ICompiledType ct, IScope scope, int? baseOffset, string baseName)
         {
-            if (ct.Class == TypeClass.cUserdefType)
+            if (ct.Class == TypeClass.USERDEF)
             {
                 // Get variables for extend type
                 IUserdefType udType = (IUserdefType)ct;
@@ -126,7 +126,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                     }
                 }
             }
-            else if ((ct.Class == TypeClass.cArrayType) && (ct is IArrayType2))
+            else if ((ct.Class == TypeClass.T_ARRAY) && (ct is IArrayType2))
             {
                 // Get variables for each element in array.
                 bool isConst;
@@ -246,8 +246,8 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                     return true;
 
                 // blackbox types cause problems.. They work ONLY in combination with array types
-                if ((((IType)type).Class == TypeClass.cArrayType) &&
-                    (((IType)varType).Class == TypeClass.cArrayType) &&
+                if ((((IType)type).Class == TypeClass.T_ARRAY) &&
+                    (((IType)varType).Class == TypeClass.T_ARRAY) &&
                     ((varType.BaseType as ICompiledType2).IsCompatible(type.BaseType, scope)))
                     return true;
             }

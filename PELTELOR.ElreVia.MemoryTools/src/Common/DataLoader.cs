@@ -219,7 +219,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
             if (compileContext == null) return false;
 
             //get datasegments address
-            IType iUint = APEnvironment.LanguageModelMgr.CreateLanguageModelBuilder().CreateSimpleType(TypeClass.Dword) as IType;
+            IType iUint = APEnvironment.LanguageModelMgr.CreateLanguageModelBuilder().CreateSimpleType(TypeClass.T_DWORD) as IType;
             ISignature sig = compileContext.GetSignature("__DataSegmentInfoVariables");
             if (sig == null)
             {
@@ -317,13 +317,13 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
             // The state saved here, before suspension, decides whether the exception below is
             // thrown.
             VarRefState state = onlVarRef.State;
-            if (onlVarRef.State == VarRefState.Good)
+            if (onlVarRef.State == VarRefState.Valid)
             {
                 value = onlVarRef.RawValue;
             }
             onlVarRef.SuspendMonitoring();
             onlVar.ReleaseVarRef(onlVarRef);
-            if (state != VarRefState.Good)
+            if (state != VarRefState.Valid)
             {
                 throw new LoadingRawDataException("raw data could not be loaded", state);
             }
@@ -339,7 +339,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
             DateTime start = DateTime.UtcNow;
             while (DateTime.UtcNow - start < new TimeSpan(0, 0, 0, 0, iTimeoutMilliSeconds))
             {
-                if (onlineVarRef.State == VarRefState.Good)
+                if (onlineVarRef.State == VarRefState.Valid)
                     return;
                 ActiveWait(50);
             }
@@ -453,7 +453,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
         {
             // The expression is typed as a pointer.
             ILanguageModelBuilder5 builder = APEnvironment.LanguageModelMgr.CreateLanguageModelBuilder() as ILanguageModelBuilder5;
-            _type = builder.CreateSimpleType(TypeClass.Pointer);
+            _type = builder.CreateSimpleType(TypeClass.T_POINTER);
         }
 
         public ICompiledType Type

@@ -144,7 +144,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View {
 				if (!IsLocatedInMemoryView(areaIndex, areaStart, memViewStart, memViewSize, baseAreaIndex, baseOffset, var, scope, out segmentStart, out segmentSize, out startAddress, out dataType, out dataSize)) continue;
 
 				// if this addrssed datatype is a struct, we have to go deeper (recursion)
-				if (dataType != null && dataType.Class == TypeClass.TYPE_USERDEF) {
+				if (dataType != null && dataType.Class == TypeClass.USERDEF) {
 					IUserdefType userdef = (IUserdefType)dataType;
 					if (userdef != null) {
 						newSig = comcon.GetSignatureById(userdef.SignatureId) as ISignature6;
@@ -157,7 +157,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View {
 					}
 				}
 				// if we have an array, we have to add all elements
-				else if (dataType != null && dataType.Class == TypeClass.TYPE_ARRAY) {
+				else if (dataType != null && dataType.Class == TypeClass.T_ARRAY) {
 					IArrayType2 array = (IArrayType2)dataType;
 					if (array != null) {
 						bool success;
@@ -167,7 +167,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View {
 							ICompiledType5 arrayBase = array.Base as ICompiledType5;
 							if (arrayBase != null) {
 								ISignature6 newArraySig = null;
-								if (arrayBase.Class == TypeClass.TYPE_USERDEF) {
+								if (arrayBase.Class == TypeClass.USERDEF) {
 									IUserdefType userDefArrayBase = (IUserdefType)arrayBase;
 									if (userDefArrayBase != null) {
 										newArraySig = comcon.GetSignatureById(userDefArrayBase.SignatureId) as ISignature6;

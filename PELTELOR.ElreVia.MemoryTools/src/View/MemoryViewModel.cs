@@ -565,9 +565,9 @@ namespace PELTELOR.ElreVia.MemoryTools.View
             ByteOrder byteOrder;
 
             if (context.Codegenerator.MotorolaByteOrder)
-                byteOrder = ByteOrder.BigEndian;
+                byteOrder = ByteOrder.Motorola;
             else
-                byteOrder = ByteOrder.LittleEndian;
+                byteOrder = ByteOrder.Intel;
 
             if (offset + size > (ulong)this._data.Length)
                 return Strings.MemorySegmentIncomplete;

@@ -35,14 +35,14 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 		{
 			get
 			{
-				if (_bInvalidated) return VarRefState.Invalidated;
-				if (_varRef.ConstantValue != null) return VarRefState.Value;
+				if (_bInvalidated) return VarRefState.Invalid;
+				if (_varRef.ConstantValue != null) return VarRefState.Valid;
 				return _state;
 			}
 			set
 			{
 				_timeStamp = System.DateTime.Now;
-                if (MonitoringSuspended) _state = VarRefState.None;
+                if (MonitoringSuspended) _state = VarRefState.MonitoringSuspended;
 				if (_state != value)
 				{
 					_state = value;
@@ -110,7 +110,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 			if (!_bInvalidated)
 			{
 				_monitoringRefs.Add(new WeakReference(varRef));
-				if (State == VarRefState.None) State = VarRefState.UnknownValue;
+				if (State == VarRefState.MonitoringSuspended) State = VarRefState.InProgress;
 			}
 		}
 
@@ -124,7 +124,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 					break;
 				}
 			}
-			if (MonitoringSuspended) State = VarRefState.None;
+			if (MonitoringSuspended) State = VarRefState.MonitoringSuspended;
 		}
 
 		public bool MonitoringSuspended
@@ -194,7 +194,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 		{
 			get
 			{
-				if (_state != VarRefState.Value)
+				if (_state != VarRefState.Valid)
 				{
 					throw new NoMonitoringValueException(GetStateMessage());
 				}
@@ -206,11 +206,11 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 				{
 					_timeStamp = System.DateTime.Now;
 					bool bEqual = !ArraysEqual(value, _byRaw);
-					if (_state != VarRefState.Value || bEqual)
+					if (_state != VarRefState.Valid || bEqual)
 					{
 						_byRaw = value;
 						VarRefState oldState = _state;
-						_state = VarRefState.Value;
+						_state = VarRefState.Valid;
 						if (!(oldState == _state) || bEqual)
 						{
 							OnStateChanged();
@@ -260,7 +260,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 			{
 				_varRef = value;
 				_addressInfo = _varRef.AddressInfo;
-				State = VarRefState.UnknownValue;
+				State = VarRefState.InProgress;
 			}
 			get { return _varRef;  }
 		}
@@ -284,7 +284,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 		internal OnlineVariable(IVarRef varRef, IAddressInfo addressInfo)
 		{
 			_varRef = varRef;
-			_state = VarRefState.UnknownValue;
+			_state = VarRefState.InProgress;
 			_timeStamp = DateTime.Now;
 			_addressInfo = addressInfo;
 		}
@@ -293,7 +293,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 		internal void Invalidate()
 		{
 			_bInvalidated = true;
-			State = VarRefState.Invalidated;
+			State = VarRefState.Invalid;
 		}
 
 		internal string GetStateMessage()
@@ -400,7 +400,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 
 		public VarRefState State
 		{
-			get { return _bSuspended ? VarRefState.None : _var.State; }
+			get { return _bSuspended ? VarRefState.MonitoringSuspended : _var.State; }
 			set { _var.State = value; }
 		}
 
