@@ -36,14 +36,14 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
 
         public abstract bool Check(byte[] data);
 
-        public virtual bool? CheckChunk(byte[] data, int offsetInChunk)
+        public virtual bool? CheckChunk(byte[] data, int chunkOffset)
         {
             if (data.Length == 0)
                 return true;
             if (_collected == null)
                 _collected = new byte[Size];
-            Array.Copy(data, 0, _collected, offsetInChunk, Math.Min(data.Length, Size - offsetInChunk));
-            if (offsetInChunk + data.Length < Size)
+            Array.Copy(data, 0, _collected, chunkOffset, Math.Min(data.Length, Size - chunkOffset));
+            if (chunkOffset + data.Length < Size)
                 return null;
             var all = _collected;
             _collected = null;

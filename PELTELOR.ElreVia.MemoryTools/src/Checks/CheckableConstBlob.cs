@@ -93,14 +93,14 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
             return CheckChunk(data, 0) ?? true;
         }
 
-        public override bool? CheckChunk(byte[] data, int offsetInChunk)
+        public override bool? CheckChunk(byte[] data, int chunkOffset)
         {
             var expected = Expected;
             int length = Math.Min(Size, expected.Length);
-            int end = Math.Min(length, offsetInChunk + data.Length);
-            for (int i = offsetInChunk; i < end; i++)
+            int end = Math.Min(length, chunkOffset + data.Length);
+            for (int i = chunkOffset; i < end; i++)
             {
-                if (data[i - offsetInChunk] != expected[i])
+                if (data[i - chunkOffset] != expected[i])
                 {
                     return _isCode ? Report(CheckMessageIDs.WrnCodeModified, Strings.WrnCodeModified)
                         : Report(CheckMessageIDs.WrnConstantChanged, Strings.WrnConstantChanged);

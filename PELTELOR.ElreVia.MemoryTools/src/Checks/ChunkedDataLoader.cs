@@ -46,8 +46,8 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                 ICompiledCode compiledCode = pou.CompiledCode;
                 if (compiledCode == null)
                     continue;
-                IDataLocation cdl = compiledCode.Location;
-                if (cdl == null || cdl.Area != Area.Index)
+                IDataLocation codeLocation = compiledCode.Location;
+                if (codeLocation == null || codeLocation.Area != Area.Index)
                     continue;
 
                 byte[] pouCode = new byte[compiledCode.CodeSize];
@@ -56,7 +56,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                 bw.Flush();
                 bool isAbsoluteCode = ((pou.GetFlag(CompiledPOUFlags.fAbsoluteProgram) == true) || (pou.GetFlag(CompiledPOUFlags.fAbsoluteFunctionBlock) == true));
                 pouCode = RelocationHelper.Relocate(context, pouCode, compiledCode.RelocationList, relocationDisplacement, isAbsoluteCode);
-                Array.Copy(pouCode, 0, code, cdl.Offset, pouCode.Length);
+                Array.Copy(pouCode, 0, code, codeLocation.Offset, pouCode.Length);
             }
 
             return code;

@@ -5,21 +5,21 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
 {
     class CustomBuffers
     {
-        LList<Tuple<ulong, ulong>> _customBuffersOffsetAndSize = new LList<Tuple<ulong,ulong>>();
+        LList<Tuple<ulong, ulong>> _buffersAddressAndSize = new LList<Tuple<ulong,ulong>>();
         
         public void Add(ulong address, ulong size)
         {
-            _customBuffersOffsetAndSize.Add(new Tuple<ulong, ulong>(address, size));
+            _buffersAddressAndSize.Add(new Tuple<ulong, ulong>(address, size));
         }
 
         public bool IsBufferAddress(ulong address)
         {
-            foreach (var offsetAndSize in _customBuffersOffsetAndSize)
+            foreach (var addressAndSize in _buffersAddressAndSize)
             {
-                var offset = offsetAndSize.Item1;
-                var size = offsetAndSize.Item2;
+                var start = addressAndSize.Item1;
+                var size = addressAndSize.Item2;
 
-                if (address >= offset && address < offset + size)
+                if (address >= start && address < start + size)
                     return true;
             }
 

@@ -51,8 +51,8 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
         /// checks memory within the given range of data. 
         /// </summary>
         /// <param name="data">array with bytes of target memory</param>
-        /// <param name="offsetInChunk">offset of data of object within the puffer array</param>
-        /// <returns>for a simple value, the result bool value is returned, for complex structures however, null is returned: all check of children has to be executed</returns>
-        bool? CheckChunk(byte[] data, int offsetInChunk); 
+        /// <param name="chunkOffset">offset of this chunk within the object's data</param>
+        /// <returns>the result once the object's data is complete; null while further chunks are needed</returns>
+        bool? CheckChunk(byte[] data, int chunkOffset); 
     }
 }

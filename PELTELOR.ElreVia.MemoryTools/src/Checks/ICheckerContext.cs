@@ -29,7 +29,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
 
         bool HasVariableWithNameAt(string variableName, ulong address);
 
-        bool HasVariableWithNamePrefixAt(string variableName, ulong address);
+        bool HasVariableWithNamePrefixAt(string variableNamePrefix, ulong address);
 
         bool InstanceImplementsInterface(int instanceID, int interfaceID);
 

@@ -12,7 +12,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
     [AssociatedOnlineHelpTopic("ELREVIA_Memory_Tools.chm::/_memtools_check_memory_for_active_application.htm")]
     public class MemCheckActiveApplicationCommand : IStandardCommand
     {
-        static private readonly Guid MEMORY_TOOLS_CATEGORY_GUID = new Guid("{0E809288-47CE-4DE5-A1E4-852003A9CB7C}");
         static private readonly string[] BATCH_COMMAND = new string [] {"memory_tools", "check_active_application"};
         
         #region Methods
@@ -112,7 +111,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
         {
             get
             {
-                return MEMORY_TOOLS_CATEGORY_GUID;
+                return MemoryTools.MemoryToolsCommandCategory.TypeGuid;
             }
         }
 

@@ -113,8 +113,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                 }
             }
 
-            // fail if the above parsing was not successfull or the signature lookup or the CompiledPOU could
-            // not be found or the CodeLocation is not present or contains invalid data
+            // fail if the id can't be parsed or the CodeLocation is not present or contains invalid data
             throw new Exception("Internal error checking implicit function pointer");
         }           
         
@@ -131,8 +130,8 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
 
         internal static int GetRelocationDisplacement(Guid guidApplication)
         {
-            var t = PELTELOR.ElreVia.MemoryTools.Common.Utilities.GetTargetSettings(guidApplication);
-            if (t != null && APEnvironment.TargetSettingsProvider.GetSetting("codegenerator\\codegenerator-guid").GetStringValue(t)
+            var ts = PELTELOR.ElreVia.MemoryTools.Common.Utilities.GetTargetSettings(guidApplication);
+            if (ts != null && APEnvironment.TargetSettingsProvider.GetSetting("codegenerator\\codegenerator-guid").GetStringValue(ts)
                 == "{976AE257-C47E-4874-B5E9-5090FB4B8D5B}")
             {
                 return 2;
@@ -164,16 +163,16 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
 
             if (CheckableConstBlob.ShouldPerformCheck(var, type, scope))
             {
-                ICheckable ct = null;
+                ICheckable constBlobItem = null;
                 string blobSignName = string.Format( type.Class == TypeClass.T_ARRAY ? ConstArrayDataFormat : ConstantBlobInitFormat,  sign.Id, var.Id);
                 // find generated function for const blob initialization and take its code as the blob
                 var blobInitSign = comcon.GetSignature(blobSignName);
                 if (blobInitSign != null)
                 {
-                    var initSig = comcon.GetCompiledPOUById(blobInitSign.Id);
-                    if (initSig != null && initSig.CompiledCode != null)
+                    var initPou = comcon.GetCompiledPOUById(blobInitSign.Id);
+                    if (initPou != null && initPou.CompiledCode != null)
                     {
-                        ct = CheckableConstBlob.CreateForCPOU(this, name, area, offset, size, initSig, 0);
+                        constBlobItem = CheckableConstBlob.CreateForCPOU(this, name, area, offset, size, initPou, 0);
                     }
                 }
                 else
@@ -181,17 +180,17 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                     // get initialization blob from the var
                     IRelocationList2 relocations;
                     byte[] initBlob = APEnvironment.LanguageModelMgr.GetInitializationBlob(scope5, ByteOrder == ByteOrder.Motorola, var, out relocations);
-                    ct = new CheckableConstBlob(this, name, area, offset, size, initBlob, relocations, nRelocationDisplacement, true);
+                    constBlobItem = new CheckableConstBlob(this, name, area, offset, size, initBlob, relocations, nRelocationDisplacement, true);
                 } 
                    
-                if (ct != null)
+                if (constBlobItem != null)
                 {
-                    AddItem(ct);
+                    AddItem(constBlobItem);
                 }
             }
 
             int id;
-            // if var is a vftable pointer take the signature as the area
+            // if var is a class's VFTABLE, check it under the name of the VFTABLE's signature
             if (VFTablePattern.IsMatch(var.Name) && int.TryParse(VFTablePattern.Match(var.Name).Groups["id"].Value, out id))
             {
                 if (id != -1)
@@ -364,22 +363,22 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                     }
                 case TypeClass.USERDEF:
                     // for each member we want to add a checkable
-                    var tUserDef = (IUserdefType)type;
-                    var sTypeSign = comcon.GetSignatureById(tUserDef.SignatureId);
-                    if (sTypeSign == null)
+                    var userdefType = (IUserdefType)type;
+                    var userdefSign = comcon.GetSignatureById(userdefType.SignatureId);
+                    if (userdefSign == null)
                     {
-                        throw new Exception(string.Format("Can't find signature for user defined type {0}", tUserDef));
+                        throw new Exception(string.Format("Can't find signature for user defined type {0}", userdefType));
                     }
                     
-                    foreach (var mypair in PELTELOR.ElreVia.MemoryTools.Common.Utilities.FindAllVarsInclInherited(comcon, sTypeSign))
+                    foreach (var signAndVar in PELTELOR.ElreVia.MemoryTools.Common.Utilities.FindAllVarsInclInherited(comcon, userdefSign))
                     {
-                        ISignature innerSign = mypair.Item1;
+                        ISignature innerSign = signAndVar.Item1;
                         var innerScope = comcon.CreateIScope(innerSign.Id);
-                        IVariable innerVar = mypair.Item2;
+                        IVariable innerVar = signAndVar.Item2;
 
                         // only relative members are of interest; the VFTable pointer of an inherited
                         // parent signature is ignored for the check
-                        var isInherited = innerSign.Id != sTypeSign.Id;
+                        var isInherited = innerSign.Id != userdefSign.Id;
                         if (innerVar.DataLocation != null && innerVar.DataLocation.IsRelativ &&
                           !(isInherited && innerVar.Name == InstanceVFTablePointer))
                             {
@@ -428,7 +427,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                         // auto area variables and areas skipped for an invalid start address
                         continue;
                     }
-                    address = GetAbsoluteAddress((int)var.DataLocation.Area, var.DataLocation.Offset);
+                    address = GetAbsoluteAddress(var.DataLocation.Area, var.DataLocation.Offset);
                 }
 
                 if (var.CompiledType != null)
@@ -446,13 +445,13 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                         }
                     }
                     // pragma buffer has precedence over automatic pointer checking
-                    else if (var.HasAttribute("memory_check"))
+                    else if (var.HasAttribute(MemoryCheckAttribute.NAME))
                     {
-                        if (var.GetAttributeValue("memory_check") ==
+                        if (var.GetAttributeValue(MemoryCheckAttribute.NAME) ==
                             MemoryCheckAttributeValue.is_buffer.ToString())
                         {
-                            var srcCtxt = comcon.CreateIScope(sign.Id);
-                            ulong size = (ulong)var.CompiledType.Size(srcCtxt);
+                            var scope = comcon.CreateIScope(sign.Id);
+                            ulong size = (ulong)var.CompiledType.Size(scope);
                             _buffers.Add(address, size);
                         }
                     }
@@ -496,8 +495,8 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
         public static bool IsSignToIgnore(ISignature sign)
         {
             bool ret = false;
-            if (sign.HasAttribute("memory_check") &&
-                sign.GetAttributeValue("memory_check") ==
+            if (sign.HasAttribute(MemoryCheckAttribute.NAME) &&
+                sign.GetAttributeValue(MemoryCheckAttribute.NAME) ==
                     MemoryCheckAttributeValue.ignore.ToString())
             {
                 ret = true;
@@ -534,9 +533,9 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                 return true;
             }
 
-            if (var.HasAttribute("memory_check"))
+            if (var.HasAttribute(MemoryCheckAttribute.NAME))
             {
-                if (var.GetAttributeValue("memory_check") ==
+                if (var.GetAttributeValue(MemoryCheckAttribute.NAME) ==
                     MemoryCheckAttributeValue.ignore.ToString())
                 {
                     return true;
@@ -582,7 +581,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                 throw new Exception(Strings.ErrOnlineApplicationNotFound);
             }
 
-            // build dictionary of segment guids
+            // build the dictionaries of the areas and their start addresses
 			_areas = new LDictionary<int,IArea>();
             _areaStartAddresses = new LDictionary<int,ulong>();
 
@@ -600,7 +599,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
             }
 
             // Initialize a VarFinder in case we need to find variables at pointer target addresses 
-		    _varFinder.Initalize(_appGuid, _areas, _areaStartAddresses);
+		    _varFinder.Initialize(_appGuid, _areas, _areaStartAddresses);
 
 
 		    TrackCustomBuffers(comcon);
@@ -747,7 +746,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                     // cache data for different constraints in the same area
                     // ReSharper disable once UseObjectOrCollectionInitializer
                     var areaDataLoader = new ChunkedDataLoader(_appGuid, _areas[area], PointerSize);
-                    foreach (var offsetCheckablesTuple in _checkablesPerArea[area])
+                    foreach (var offsetAndItem in _checkablesPerArea[area])
                     {
                         if (_progress.Aborting)
                         {
@@ -757,8 +756,8 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                         _progress.TaskProgress(itemCheckCount.ToString(), 1);
                         itemCheckCount++;
 
-                        var offset = offsetCheckablesTuple.Key;
-                        var item = offsetCheckablesTuple.Value;
+                        var offset = offsetAndItem.Key;
+                        var item = offsetAndItem.Value;
                         if (_progress.Aborting)
                         {
                             Messages.GenericInfo(Strings.InfoAbortedByUser);
@@ -776,11 +775,11 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                         // 
                         if (data.Length < item.Size)
                         {
-                            var cbbc = (ICheckableByChunk)item;
+                            var chunkItem = (ICheckableByChunk)item;
                             int chunkOffset = 0;
                             while (true)
                             {
-                                var chunkResult = cbbc.CheckChunk(data, chunkOffset);
+                                var chunkResult = chunkItem.CheckChunk(data, chunkOffset);
                                 if (chunkResult.HasValue)
                                 {
                                     result = chunkResult.Value;
@@ -939,9 +938,9 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
         public bool InstanceImplementsInterface(int instanceID, int interfaceID)
         {
             
-            var cc = APEnvironment.LanguageModelMgr.GetCompileContext(_appGuid);
+            var comcon = APEnvironment.LanguageModelMgr.GetCompileContext(_appGuid);
             // get instance and interfaces
-            var instanceSign = cc.GetSignatureById(instanceID);
+            var instanceSign = comcon.GetSignatureById(instanceID);
             if (instanceSign == null)
             {
                 return false;
@@ -968,7 +967,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
                 }
 
                 // also checks inherited
-                var interfaceSign = cc.GetSignatureById(interfaceSignID);
+                var interfaceSign = comcon.GetSignatureById(interfaceSignID);
                 if (interfaceSign == null)
                 {
                     continue;

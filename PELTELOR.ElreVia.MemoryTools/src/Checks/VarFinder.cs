@@ -72,16 +72,16 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
         bool GetAreaOffset(ulong address, out int area, out int offset)
         {
             area = offset = -1;
-            foreach (var kvp in _areas.Values)
+            foreach (var areaItem in _areas.Values)
                 // if no address is there ignore this area.
-                if (_areaStartAddresses.ContainsKey(kvp.Index))
+                if (_areaStartAddresses.ContainsKey(areaItem.Index))
                 {
-                    ulong startAddress = _areaStartAddresses[kvp.Index];
-                    ulong endAddress = startAddress + (ulong)kvp.Size;
+                    ulong startAddress = _areaStartAddresses[areaItem.Index];
+                    ulong endAddress = startAddress + (ulong)areaItem.Size;
 
                     if (address >= startAddress && address < endAddress)
                     {
-                        area = kvp.Index;
+                        area = areaItem.Index;
                         offset = (int)(address - startAddress);
                         return true;
                     }
@@ -89,7 +89,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
             return false;
         }
 
-        public void Initalize(Guid appGuid, LDictionary<int, IArea> areas, LDictionary<int, ulong> areaStartAddresses)
+        public void Initialize(Guid appGuid, LDictionary<int, IArea> areas, LDictionary<int, ulong> areaStartAddresses)
         {
             _lazyRoots = new Lazy<Dictionary<int, VariableIntervalMap>>(CalculateVarRoots);
             _compileContext = APEnvironment.LanguageModelMgr.GetCompileContext(appGuid) as ICompileContext10;
@@ -206,11 +206,11 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
             if (!GetAreaOffset(address, out areaToFind, out offsetToFind))
                 yield break;
 
-            VariableIntervalMap root;
-            if (!_lazyRoots.Value.TryGetValue(areaToFind, out root))
+            VariableIntervalMap intervalMap;
+            if (!_lazyRoots.Value.TryGetValue(areaToFind, out intervalMap))
                 yield break;
 
-            foreach (var signatureAndVariable in root.Intersecting(offsetToFind))
+            foreach (var signatureAndVariable in intervalMap.Intersecting(offsetToFind))
             {
                 IScope scope = _compileContext.CreateIScope(signatureAndVariable.Signature.Id);
                 if (scope == null)
@@ -263,11 +263,11 @@ namespace PELTELOR.ElreVia.MemoryTools.Checks
             return false;
         }
 
-        public bool HasVariableWithNamePrefixAt(string variableName, ulong address)
+        public bool HasVariableWithNamePrefixAt(string variableNamePrefix, ulong address)
         {
             foreach (VarEntry varEntry in GetVariablesAt(address))
             {
-                if (varEntry.Name.StartsWith(variableName)) return true;
+                if (varEntry.Name.StartsWith(variableNamePrefix)) return true;
             }
             return false;
         }

@@ -25,7 +25,6 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
         #region IPersistableLibItem Members
 
         private static readonly string[] BATCH_COMMAND = { "memory_tools", "view_memory_usage" };
-        private static readonly Guid MEMORY_TOOLS_CATEGORY_GUID = new Guid("{0E809288-47CE-4DE5-A1E4-852003A9CB7C}");
 
         /// <seealso cref="ICommand.BatchCommand"/>
         public string[] BatchCommand
@@ -40,7 +39,7 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
         /// <seealso cref="IStandardCommand.Category"/>
         public Guid Category
         {
-            get { return MEMORY_TOOLS_CATEGORY_GUID; }
+            get { return MemoryToolsCommandCategory.TypeGuid; }
         }
 
         /// <seealso cref="IStandardCommand.Description"/>

@@ -57,11 +57,6 @@ namespace PELTELOR.ElreVia.MemoryTools.View
         /// </summary>
         private static readonly string[] BATCH_COMMAND = new[] {"view", "memory"};
 
-        /// <summary>
-        /// The guid of the category.
-        /// </summary>
-        private static readonly Guid MEMORY_CHECK_CATEGORY_GUID = new Guid("{0E809288-47CE-4DE5-A1E4-852003A9CB7C}");
-
         /// <inheritdoc />
         public string[] CreateBatchArguments()
         {
@@ -147,7 +142,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
         }
 
         /// <inheritdoc />
-        public Guid Category => MEMORY_CHECK_CATEGORY_GUID;
+        public Guid Category => MemoryToolsCommandCategory.TypeGuid;
 
         /// <inheritdoc />
         public string[] BatchCommand => BATCH_COMMAND;
