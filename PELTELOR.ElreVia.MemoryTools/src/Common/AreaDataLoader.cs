@@ -130,20 +130,20 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
                 writer.AddDataTag(AreaTag, ContentAlignment.Align40).Write(area);
                 
                 var replies = device.ExecuteService(writer);
-                foreach (var rply in replies)
+                foreach (var reply in replies)
                 {
-                    if (rply.TagId == AreaAddressAnswerTag)
+                    if (reply.TagId == AreaAddressAnswerTag)
                     {
                         if (_pointerSize <= 4)
                         {
-                            areaStartAddress = rply.ReadUInt();
+                            areaStartAddress = reply.ReadUInt();
                         }
                         else if (_pointerSize <= 8)
                         {
-                            areaStartAddress = rply.ReadULong();
+                            areaStartAddress = reply.ReadULong();
                         }
                     }
-                    else if (rply.TagId == UnknownCommandAnswerTag)
+                    else if (reply.TagId == UnknownCommandAnswerTag)
                     {
                         succeeded = false;
                     }

@@ -88,8 +88,8 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
             {
                 int deviceMaxPayloadSize;
                 TimeSpan responseTime;
-                bool neSupported = ((IOnlineDevice19)_onlApp.OnlineDevice).SendEchoService(true, out responseTime, out deviceMaxPayloadSize);
-                if (neSupported && deviceMaxPayloadSize > MonitoringServiceOverhead)
+                bool echoSupported = ((IOnlineDevice19)_onlApp.OnlineDevice).SendEchoService(true, out responseTime, out deviceMaxPayloadSize);
+                if (echoSupported && deviceMaxPayloadSize > MonitoringServiceOverhead)
                     _payloadSize = deviceMaxPayloadSize - MonitoringServiceOverhead;
             }
             catch (Exception)
@@ -145,23 +145,23 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
             try
             {
                 IOnlineDevice device = _onlApp.OnlineDevice;
-                ITaggedServiceWriter service = device.CreateService(2, 56); // appSession=56
-                service.AddDataTag(17, ContentAlignment.Align40).Write(_onlApp.ApplicationSessionId); // appSessionTag=17
-                service.AddDataTag(19, ContentAlignment.Align40).Write(area); // area=19
-                IEnumerable<IServiceTagReader> answer = device.ExecuteService(service);
-                foreach (IServiceTagReader question in answer)
+                ITaggedServiceWriter service = device.CreateService((long)ServiceCommandGroups.APPLICATION, (int)AppServiceCommands.GET_AREA_ADDRESS);
+                service.AddDataTag((int)AppServiceTags.TAG_APPL_ID, ContentAlignment.Align40).Write(_onlApp.ApplicationSessionId);
+                service.AddDataTag((int)AppServiceTags.TAG_APPL_AREA_INDEX, ContentAlignment.Align40).Write(area);
+                IEnumerable<IServiceTagReader> replies = device.ExecuteService(service);
+                foreach (IServiceTagReader reply in replies)
                 {
-                    if (question.TagId == 20) // area start address
+                    if (reply.TagId == (long)AppServiceTags.TAG_APPL_AREA_ADDRESS)
                     {
                         // Pointers up to 4 bytes are read as 32-bit values, and up to 8 bytes as
                         // 64-bit values.
                         if (_pointerSize <= 4)
-                            areaStartAddress = question.ReadUInt();
+                            areaStartAddress = reply.ReadUInt();
                         else if (_pointerSize <= 8)
-                            areaStartAddress = question.ReadULong();
+                            areaStartAddress = reply.ReadULong();
                         errorOrResultReceived = true;
                     }
-                    else if (question.TagId == 0xFF7F) // error
+                    else if (reply.TagId == (long)ServiceTags.TAG_ERROR)
                     {
                         errorOrResultReceived = true;
                         success = false;
@@ -208,8 +208,8 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
         /// </summary>
         private bool TryCalculateAreaAddressForDataOrMixedArea(int area, out UInt64 areaStartAddress)
         {
-            UInt64 dataStart = 0;
-            UInt32 areaStart = 0;
+            UInt64 arrayAddress = 0;
+            UInt32 arrayOffset = 0;
             int realAddrOffset = 0;
             IVariable[] vars = null;
             areaStartAddress = 0;
@@ -219,7 +219,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
             if (compileContext == null) return false;
 
             //get datasegments address
-            IType iUint = APEnvironment.LanguageModelMgr.CreateLanguageModelBuilder().CreateSimpleType(TypeClass.T_DWORD) as IType;
+            IType dwordType = APEnvironment.LanguageModelMgr.CreateLanguageModelBuilder().CreateSimpleType(TypeClass.T_DWORD);
             ISignature sig = compileContext.GetSignature("__DataSegmentInfoVariables");
             if (sig == null)
             {
@@ -237,7 +237,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
             {
                 return false;
             }
-            areaStart = (UInt32)dataSegsLoc.Offset;
+            arrayOffset = (UInt32)dataSegsLoc.Offset;
 
             vars = scope.FindVariable("dataSegments");
             if (vars.Length < 1)
@@ -265,13 +265,13 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
             {
                 byte[] value = RawDataLoader.LoadFromOnlineApplication(_onlApp, (UInt16)area, realAddrOffset, compileContext.PointerSize);
                 // The pointer bytes are converted as a DWORD in the code generator's byte order.
-                dataStart = Convert.ToUInt64(APEnvironment.LanguageModelMgr.ConvertRaw(value, iUint, _appGuid, compileContext.Codegenerator.MotorolaByteOrder ? ByteOrder.Motorola : ByteOrder.Intel));
+                arrayAddress = Convert.ToUInt64(APEnvironment.LanguageModelMgr.ConvertRaw(value, dwordType, _appGuid, compileContext.Codegenerator.MotorolaByteOrder ? ByteOrder.Motorola : ByteOrder.Intel));
             }
             catch
             {
                 return false;
             }
-            areaStartAddress = dataStart - areaStart;
+            areaStartAddress = arrayAddress - arrayOffset;
             return true;
         }
     }

@@ -239,21 +239,21 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 			// entries are dropped on the way.
 			for (int i = _onlineVarRefs.Count - 1; i >= 0; i--)
 			{
-				object obj = null;
+				object target = null;
 				try
 				{
-					obj = _onlineVarRefs[i].Target;
+					target = _onlineVarRefs[i].Target;
 				}
 				catch (InvalidOperationException)
 				{
 					// A weak reference that throws on Target is treated like a collected one.
-					obj = null;
+					target = null;
 				}
-				if (obj == null)
+				if (target == null)
 				{
 					_onlineVarRefs.RemoveAt(i);
 				}
-				else if (obj == onlineVarRef)
+				else if (target == onlineVarRef)
 				{
 					_onlineVarRefs.RemoveAt(i);
 				}
@@ -328,16 +328,16 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 					_timeStamp = DateTime.Now;
 					// Compares contents, so a fresh array holding the same bytes as the last one
 					// counts as unchanged.
-					bool flag = !ArraysEqual(value, _byRaw);
+					bool bChanged = !ArraysEqual(value, _byRaw);
 					// Example: while Valid, receiving {1,2} again only moves the timestamp, and
 					// receiving {1,3} stores it and raises a change. The first value after
 					// InProgress is always stored and raised.
-					if (_state != VarRefState.Valid || flag)
+					if (_state != VarRefState.Valid || bChanged)
 					{
 						_byRaw = value;
-						VarRefState state = _state;
+						VarRefState oldState = _state;
 						_state = VarRefState.Valid;
-						if (state != _state || flag)
+						if (oldState != _state || bChanged)
 						{
 							OnStateChanged();
 						}
@@ -556,14 +556,14 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 		
 		///
 		///<summary>
-		///Test if _dictionary has its instance,if not one will be created
+		///Creates _dicTags if it does not exist yet
 		///</summary>
 		///
-		private void TestCreateDictionary()
+		private void EnsureTagDictionary()
 		{
-			if (_dicSomething == null)
+			if (_dicTags == null)
 			{
-				_dicSomething = new LDictionary<object, object>();
+				_dicTags = new LDictionary<object, object>();
 			}
 		}
 		///
@@ -571,11 +571,11 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 		///
 		public bool HasMonitoringExpressionTag(object key)
 		{
-			if (_dicSomething == null)
+			if (_dicTags == null)
 			{
 				return false;
 			}
-			return _dicSomething.ContainsKey(key);
+			return _dicTags.ContainsKey(key);
 		}
 		///
 		///<see cref = "PELTELOR.ElreVia.Core.Online.IMonitoringExpression3.GetMonitoringExpressionTag(System.Object)" />
@@ -584,19 +584,19 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 		{
 			// A missing key and a key stored with null both yield null; HasMonitoringExpressionTag
 			// tells them apart.
-			if (_dicSomething == null || !_dicSomething.ContainsKey(key))
+			if (_dicTags == null || !_dicTags.ContainsKey(key))
 			{
 				return null;
 			}
-			return _dicSomething[key];
+			return _dicTags[key];
 		}
 		///
 		///<see cref = "PELTELOR.ElreVia.Core.Online.IMonitoringExpression3.SetMonitoringExpressionTag(System.Object,System.Object)" />
 		///
 		public void SetMonitoringExpressionTag(object key, object value)
 		{
-			TestCreateDictionary();
-			_dicSomething[key] = value;
+			EnsureTagDictionary();
+			_dicTags[key] = value;
 		}
 		#endregion
 		#region Topic:[MemTools.Variable.ExpKey]
@@ -605,7 +605,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 		///Tags of the monitoring expression, stored by key.
 		///</summary>
 		///
-		private LDictionary<object, object> _dicSomething;
+		private LDictionary<object, object> _dicTags;
 		#endregion
 	}
 	#endregion

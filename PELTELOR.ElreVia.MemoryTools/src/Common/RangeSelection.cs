@@ -170,13 +170,13 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 						gfx.DrawRectangle(pen, rect);
 					}
 				}
-				using (SolidBrush brush2 = new SolidBrush(LabelColor))
+				using (SolidBrush labelBrush = new SolidBrush(LabelColor))
 				{
 					using (StringFormat format = new StringFormat())
 					{
 						format.Alignment = StringAlignment.Center;
 						Rectangle layoutRectangle = new Rectangle(startX, top, width, height);
-						gfx.DrawString(label, LabelFont, brush2, layoutRectangle, format);
+						gfx.DrawString(label, LabelFont, labelBrush, layoutRectangle, format);
 					}
 				}
 			}
@@ -297,30 +297,26 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 			}
 			else
 			{
-				_hoveringSection = new Section?(GetSection(e.X));
+				_hoveringSection = GetSection(e.X);
 				if (_hoveringSection.HasValue)
 				{
 					string text = null;
-					Section? hoveringSection = _hoveringSection;
-					if (hoveringSection.HasValue)
+					switch (_hoveringSection.Value)
 					{
-						switch (hoveringSection.GetValueOrDefault())
-						{
-							case Section.StartSection:
-								text = Strings.RangeHintStart;
-								this.Cursor = Cursors.VSplit;
-								break;
+						case Section.StartSection:
+							text = Strings.RangeHintStart;
+							this.Cursor = Cursors.VSplit;
+							break;
 
-							case Section.EndSection:
-								text = Strings.RangeHintEnd;
-								this.Cursor = Cursors.VSplit;
-								break;
+						case Section.EndSection:
+							text = Strings.RangeHintEnd;
+							this.Cursor = Cursors.VSplit;
+							break;
 
-							case Section.MiddleSection:
-								text = Strings.RangeHintCenter;
-								this.Cursor = Cursors.NoMoveHoriz;
-								break;
-						}
+						case Section.MiddleSection:
+							text = Strings.RangeHintCenter;
+							this.Cursor = Cursors.NoMoveHoriz;
+							break;
 					}
 					this.Redraw();
 					if (this._toolTip.GetToolTip(this) != text)
@@ -349,7 +345,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 		{
 			Point pos = Cursor.Position;
 			pos = this.PointToClient(pos);
-			_hoveringSection = new Section?(GetSection(pos.X));
+			_hoveringSection = GetSection(pos.X);
 			this.Redraw();
 		}
 		private void RangeSelection_MouseLeave(object sender, EventArgs e)

@@ -62,24 +62,24 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
                 toParse = value.Substring(3);
             }
 
-            bool result_is_success = false;
+            bool parsed = false;
             if (pointerSize == 8)
             {
-                result_is_success = UInt64.TryParse(toParse, style, null, out result);
+                parsed = UInt64.TryParse(toParse, style, null, out result);
             }
             else
             {
-                result_is_success = UInt32.TryParse(toParse, style, null, out result32);
+                parsed = UInt32.TryParse(toParse, style, null, out result32);
                 //Convert to UInt64
                 result = result32;
             }
             
-            if (result_is_success && result > 0)
+            if (parsed && result > 0)
             {
                 result = AlignAddress(result, pointerSize);
             }
 
-            return result_is_success;
+            return parsed;
         }
 
         internal static PELTELOR.ElreVia.Core.LanguageModel.IArea[] GetAreaList(Guid appGuid, bool ignoreVisibility)
@@ -96,10 +96,10 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
                 }
             }
 
-            return GetAreaList2(appGuid, showCodeAreas);
+            return GetAreaListWithCodeAreas(appGuid, showCodeAreas);
         }
 
-        internal static PELTELOR.ElreVia.Core.LanguageModel.IArea[] GetAreaList2(Guid appGuid, bool showCodeAreas)
+        internal static PELTELOR.ElreVia.Core.LanguageModel.IArea[] GetAreaListWithCodeAreas(Guid appGuid, bool showCodeAreas)
         {
             LList<PELTELOR.ElreVia.Core.LanguageModel.IArea> list = new LList<PELTELOR.ElreVia.Core.LanguageModel.IArea>();
 

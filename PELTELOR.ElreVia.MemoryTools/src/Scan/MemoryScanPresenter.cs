@@ -46,7 +46,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Scan
 			_view.SetEnabled(isOnline);
 			var guid = APEnvironment.Engine.Projects.PrimaryProject?.ActiveApplication;
 			var availableAreas = guid != null
-				? Common.Utilities.GetAreaList2(guid.Value, true).Select(a => a.Index)
+				? Common.Utilities.GetAreaListWithCodeAreas(guid.Value, true).Select(a => a.Index)
 				: Enumerable.Empty<Int32>();
 			_view.SetAvailableAreas(availableAreas);
 		}
@@ -114,7 +114,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Scan
 			AreaId = areaId;
 		}
 
-		public IEnumerable<IArea> GetSelectedAreas() => Common.Utilities.GetAreaList2(MemoryChecker.GetActiveOnlineApp(true).ApplicationGuid, true).Where(a => AreaId < 0 || AreaId == a.Index);
+		public IEnumerable<IArea> GetSelectedAreas() => Common.Utilities.GetAreaListWithCodeAreas(MemoryChecker.GetActiveOnlineApp(true).ApplicationGuid, true).Where(a => AreaId < 0 || AreaId == a.Index);
 
 		public void RunScan()
 		{

@@ -205,13 +205,13 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 				if (!MonitoringSuspended)
 				{
 					_timeStamp = System.DateTime.Now;
-					bool bEqual = !ArraysEqual(value, _byRaw);
-					if (_state != VarRefState.Valid || bEqual)
+					bool bChanged = !ArraysEqual(value, _byRaw);
+					if (_state != VarRefState.Valid || bChanged)
 					{
 						_byRaw = value;
 						VarRefState oldState = _state;
 						_state = VarRefState.Valid;
-						if (!(oldState == _state) || bEqual)
+						if (!(oldState == _state) || bChanged)
 						{
 							OnStateChanged();
 						}
@@ -275,7 +275,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 		private IAddressInfo _addressInfo;
 		private byte[] _byRaw;
 		private DateTime _timeStamp;
-		private LDictionary<object, object> _dicSomething;
+		private LDictionary<object, object> _dicTags;
 		private bool _bInvalidated;
 
 		#endregion
@@ -336,9 +336,9 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 		#endregion
 		#region IMonitoringVariable4 Members
 
-		private void TestCreateDictionary()
+		private void EnsureTagDictionary()
 		{
-			if (_dicSomething == null) _dicSomething = new LDictionary<object, object>();
+			if (_dicTags == null) _dicTags = new LDictionary<object, object>();
 		}
 
 		/// <summary>
@@ -347,8 +347,8 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 		/// <param name="key">key to use</param>
 		public bool HasMonitoringExpressionTag(object key)
 		{
-			if (_dicSomething == null) return false;
-			return _dicSomething.ContainsKey(key);
+			if (_dicTags == null) return false;
+			return _dicTags.ContainsKey(key);
 		}
 
 		/// <summary>
@@ -358,8 +358,8 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 		/// <returns>der gespeicherte Wert. Falls nicht vorhanden wird null zurückgegeben.</returns>
 		public object GetMonitoringExpressionTag(object key)
 		{
-			if (_dicSomething == null || !_dicSomething.ContainsKey(key)) return null;
-			return _dicSomething[key];
+			if (_dicTags == null || !_dicTags.ContainsKey(key)) return null;
+			return _dicTags[key];
 		}
 
 		/// <summary>
@@ -369,8 +369,8 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 		/// <param name="value">zu speichernder Wert</param>
 		public void SetMonitoringExpressionTag(object key, object value)
 		{
-			TestCreateDictionary();
-			_dicSomething[key] = value;
+			EnsureTagDictionary();
+			_dicTags[key] = value;
 		}
 
 		#endregion
