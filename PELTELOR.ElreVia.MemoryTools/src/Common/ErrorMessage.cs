@@ -8,8 +8,6 @@ using PELTELOR.ElreVia.Core.Messages;
 
 namespace PELTELOR.ElreVia.MemoryTools.Common
 {
-	#region Topic:[MemValueAccess.MVContent.MessageWrite]
-	
 	///
 	///<summary>
 	///An error message that is written into the message view.
@@ -90,5 +88,4 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 		}
 		#endregion
 	}
-	#endregion
 }

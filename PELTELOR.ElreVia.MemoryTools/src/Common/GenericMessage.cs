@@ -8,8 +8,6 @@ using PELTELOR.ElreVia.Core.Messages;
 
 namespace PELTELOR.ElreVia.MemoryTools.Common
 {
-	#region Topic:[MemValueAccess.MVContent.MessageWrite]
-	
 	///
 	///<summary>
 	///An informational message that is written into the message view.
@@ -89,5 +87,4 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 		}
 		#endregion
 	}
-	#endregion
 }

@@ -6,8 +6,6 @@ using PELTELOR.ElreVia.Core;
 
 namespace PELTELOR.ElreVia.MemoryTools.Common
 {
-	#region Topic:[MemValueAccess.MVTablesWorkspace.MVContent.MessageWrite]
-	
 	///
 	///<summary>
 	///Some global state variables can be found here.
@@ -21,5 +19,4 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 		///If the unaccessible symbols should be hidden.
 		public static bool hideHiddenSymbols = true;
 	}
-	#endregion
 }

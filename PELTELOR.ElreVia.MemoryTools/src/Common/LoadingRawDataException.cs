@@ -8,8 +8,6 @@ using PELTELOR.ElreVia.Core.LanguageModel;
 
 namespace PELTELOR.ElreVia.MemoryTools.Common
 {
-	#region Topic:[MemRawAccess.MVContent.ReadMemReadRaw]
-	
 	///
 	///<summary>
 	///Thrown while raw memory data are being loaded; carries the state of the variable.
@@ -35,5 +33,4 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 			}
 		}
 	}
-	#endregion
 }

@@ -9,8 +9,6 @@ using PELTELOR.ElreVia.MemoryTools.Common;
 
 namespace PELTELOR.ElreVia.MemoryTools.Common
 {
-	#region Topic:[MemValueAccess.MVTablesWorkspace.TargetSetting]
-	
 	///
 	///<summary>
 	///Access to the target settings used by the memory tools.
@@ -19,7 +17,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 	[TypeGuid("{043A3A76-5CAC-4739-816B-7017A67C6987}")]
 	internal class LocalTargetSettings : ITargetSettingsUser
 	{
-		#region Topic:[MemTools.Common.TargetSetting]
 		///
 		///<summary>
 		///Get the runtime version setting.
@@ -34,8 +31,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 				return APEnvironment.TargetSettingsProvider.GetSetting("runtime_identification\\version");
 			}
 		}
-		#endregion
-		#region Topic:[MemoryTools.MemTools.ShowCodeAreas]
 		
 		///
 		///<summary>
@@ -49,8 +44,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 				return APEnvironment.TargetSettingsProvider.GetSetting("runtime_features\\show-code-areas-in-memory-view");
 			}
 		}
-		#endregion
-		#region Topic:[MemoryTools.MemTools.ReadOnlyMode]
 		internal static IRegisteredTargetSetting MemoryViewReadonly
 		{
 			get
@@ -71,7 +64,5 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 				return setting;
 			}
 		}
-		#endregion
 	}
-	#endregion
 }

@@ -10,8 +10,6 @@ using PELTELOR.ElreVia.Core.Messages;
 
 namespace PELTELOR.ElreVia.MemoryTools.Common
 {
-	#region Topic:[MemValueAccess.MVContent.MessageWrite]
-	
 	///
 	///<summary>
 	///MessageCategory is used when we want to write a new message category into message view. 
@@ -67,5 +65,4 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 			}
 		}
 	}
-	#endregion
 }

@@ -14,8 +14,6 @@ using PELTELOR.ElreVia.Core.LanguageModel;
 
 namespace PELTELOR.ElreVia.MemoryTools.Common
 {
-	#region Topic:[MemValueAccess.OnlineVarRef.IOnlineVarRef2]
-	
 	///
 	///<summary>
 	///Objects of class OnlineVarRef are Read/Write-access objects on values of online variables.
@@ -215,7 +213,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 				_var.RawValue = value;
 			}
 		}
-		#region Topic:[MemoryTools.FRESH_PreparedRawValue]
 		///
 		///<summary>
 		///PrepareRawValue is just ignored.
@@ -230,7 +227,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 				return new byte[0];
 			}
 		}
-		#endregion
 		///
 		///<see cref = "PELTELOR.ElreVia.Core.Online.IOnlineVarRef.Expression" />
 		///
@@ -310,7 +306,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 				{
 					return false;
 				}
-				#region Topic:[MemoryTools.FRESH_AddressInfo]
 				// Check the misc types of AddresInfo down there... 
 				if (varRef.AddressInfo is IComplexAddressInfo)
 				{
@@ -331,7 +326,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 				}
 				// Any address kind outside this list is not writeable.
 				return addressInfo is IAbsoluteAddressInfo || addressInfo is IStackRelativeAddressInfo || addressInfo is IPropertyAddressInfo || addressInfo is IArrayAccessAddressInfo || addressInfo is IDeRefAccessInfo || addressInfo is IBitAddressInfo || addressInfo is ICompoAddressInfo;
-				#endregion
 			}
 		}
 		///
@@ -343,7 +337,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 			// value.
 			_var.PreparedRawValue = byRaw;
 		}
-		#region Topic:[MemoryTools.OnlineVarRef.WatchListExpression]
 		private string _stWatchExpression = string.Empty;
 		
 		///
@@ -360,8 +353,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 				_stWatchExpression = value;
 			}
 		}
-		#endregion
-		#region Topic:[MemoryTools.BranchTest.AttachedVariable]
 		
 		///
 		///<summary>
@@ -373,7 +364,5 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 			// Returns null after Release.
 			return _var;
 		}
-		#endregion
 	}
-	#endregion
 }

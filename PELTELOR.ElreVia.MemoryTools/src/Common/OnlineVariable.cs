@@ -14,8 +14,6 @@ using PELTELOR.ElreVia.Core.LanguageModel;
 
 namespace PELTELOR.ElreVia.MemoryTools.Common
 {
-	#region Topic:[MemoryTools.StatusWord.StatusCode]
-	
 	///<summary>
 	///Unlike the restriction of the current implementation of the Monitoring through 
 	///online var ref ,memory tools does not need change the value.So it just implement
@@ -274,8 +272,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 			return result;
 		}
 
-		#region Topic:[MemoryTools.StatusWord.Reached]
-
 		private bool _bReached;
 
 		///
@@ -302,9 +298,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 				}
 			}
 		}
-		#endregion
-
-		#region Topic:[MemRawAccess.MVContent.ReadMemReadRaw]
 
 		///
 		///<see cref = "PELTELOR.ElreVia.Core.Online.IMonitoringExpression3.RawValue" />
@@ -345,9 +338,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 				}
 			}
 		}
-		#endregion
-
-		#region Topic:[MemoryTools.Common.ArraysEqual]
 
 		///
 		///<summary>
@@ -381,9 +371,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 			}
 			return true;
 		}
-		#endregion
-
-		#region Topic:[MemRawAccess.MVContent.SetMemWriteRaw]
 
 		///
 		///<see cref = "PELTELOR.ElreVia.Core.Online.IMonitoringExpression3.PreparedRawValue" />
@@ -409,7 +396,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 				}
 			}
 		}
-		#endregion
 
 		private IVarRef _varRef;
 
@@ -443,13 +429,10 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 			}
 		}
 
-		#region Topic:[MemoryTools.FRESH_AddressInfo]
-
 		private VarRefState _state;
 
 		private IAddressInfo _addressInfo;
 
-		#endregion
 		/// <summary>
 		/// Starts InProgress without notifying, since no handle exists yet.
 		/// </summary>
@@ -478,7 +461,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 			return _state.ToString();
 		}
 
-		#region Topic:[MemoryTools.FRESH_AddressInfo]
 		///Just  for external visiting of the addressinfo.
 		internal IAddressInfo AddressInfo
 		{
@@ -487,10 +469,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 				return _addressInfo;
 			}
 		}
-		#endregion
 
-		#region Topic:[MemoryTools.UnimportantButInteresting.CleanWeakReferenceList]
-		
 		///
 		///<summary>
 		///Removes the entries whose target has been collected.
@@ -506,10 +485,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 				}
 			}
 		}
-		#endregion
 
-		#region Topic:[MemTools.OnlineVarRef.OnChangingPreparedValues]
-		
 		///
 		///<summary>
 		///is called iff state changed or pvalue changed
@@ -532,8 +508,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 				}
 			}
 		}
-		#endregion
-		#region Topic:[MemoryTools.BranchTest.NoMoreOnlineVarRefs]
 
 		internal event EventHandler NoMoreOnlineVarRefs;
 
@@ -550,10 +524,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 			}
 		}
 
-		#endregion
-
-		#region Topic:[MemRawAccess.OnlineVarRefEx.UserObjectTable]
-		
 		///
 		///<summary>
 		///Creates _dicTags if it does not exist yet
@@ -598,15 +568,11 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 			EnsureTagDictionary();
 			_dicTags[key] = value;
 		}
-		#endregion
-		#region Topic:[MemTools.Variable.ExpKey]
 		///
 		///<summary>
 		///Tags of the monitoring expression, stored by key.
 		///</summary>
 		///
 		private LDictionary<object, object> _dicTags;
-		#endregion
 	}
-	#endregion
 }

@@ -6,8 +6,6 @@ using System.Windows.Forms;
 
 namespace PELTELOR.ElreVia.MemoryTools.Common
 {
-	#region Topic:[MemoryTools.TermOfUse.RangeSelection]
-	
 	///
 	///<summary>
 	///Lets the user select a sub range of a reference range.
@@ -15,8 +13,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 	///
 	public class RangeSelection : UserControl
 	{
-		#region Topic:[MemoryTools.RangeSelection.DataMembers]
-		
 		public Color ReferenceLineColor = SystemColors.ControlDark;
 		public int LineThickness = 4;
 		public Color RangeColor = SystemColors.MenuHighlight;
@@ -26,7 +22,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 		public Color LabelColor = SystemColors.HighlightText;
 
 		public int ArrowLineThickness = 1;
-		#endregion
 		public RangeSelection()
 		{
 			InitializeComponent();
@@ -75,8 +70,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 			}
 		}
 
-		#region Topic:[MemoryTools.UIHelper.EventRangeChanged]
-
 		///
 		///<summary>
 		///Raises the OnRangeChanged
@@ -93,8 +86,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 		}
 
 		public event EventHandler RangeChanged;
-		#endregion
-		#region Topic:[MemoryTools.RangeSelection.DrawReferenceRange]
 		
 		///
 		///<summary>
@@ -132,8 +123,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 				gfx.DrawLine(pen, startX, y, endX, y);
 			}
 		}
-		#endregion
-		#region Topic:[MemoryTools.RangeSelection.DrawRange]
 		
 		///
 		///<summary>
@@ -181,16 +170,12 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 				}
 			}
 		}
-		#endregion
-		#region Topic:[MemoryTools.RangeSelection.Redraw]
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			Graphics gfx = e.Graphics;
 			DrawReferenceRange(gfx);
 			DrawRange(gfx);
 		}
-		#endregion
-		#region Topic:[MemoryTools.UIHelper.StartSelection]
 
 		private const double MinRangeSize = 0.025;
 
@@ -354,7 +339,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 			this.Redraw();
 		}
 		#endregion
-		#endregion
 
 		protected override void Dispose(bool disposing)
 		{
@@ -389,5 +373,4 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 		}
 		#endregion
 	}
-	#endregion
 }

@@ -10,8 +10,6 @@ using PELTELOR.ElreVia.Utilities;
 
 namespace PELTELOR.ElreVia.MemoryTools.Common
 {
-	#region Topic:[MemoryTools.ViewData.ApplicationOption]
-	
 	public class ViewData
 	{
 		///
@@ -21,15 +19,11 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 		///
 		internal class ApplicationOption
 		{
-			#region Topic:[MemoryTools.Common.Name]
-
 			public String Name
 			{
 				get;
 				set;
 			}
-			#endregion
-			#region Topic:[MemoryTools.ViewData.Value]
 
 			/// <summary>
 			/// The Guid identifying the option; it stays Guid.Empty until set.
@@ -39,8 +33,6 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 				get;
 				set;
 			}
-			#endregion
 		}
 	}
-	#endregion
 }
