@@ -11,17 +11,17 @@ namespace PELTELOR.ElreVia.MemoryTools.View
     {
         internal static void WriteToOnlineApplication(IOnlineApplication onlApp, LList<ByteInfo> byteInfos)
         {
-            LList<IOnlineVarRef> varRefs = new LList<IOnlineVarRef>();
+            LList<IOnlineVarRef> onlVarRefs = new LList<IOnlineVarRef>();
             foreach (ByteInfo byteInfo in byteInfos)
             {
                 AbsoluteAddressInfo byteInfoAddress = new AbsoluteAddressInfo(byteInfo.area, byteInfo.offset, 1);
                 VarRef varRef = new VarRef(onlApp.ApplicationGuid, byteInfoAddress);
-                OnlineVariable ov = new OnlineVariable(varRef, varRef.AddressInfo);
-                IOnlineVarRef onlVarRef = ov.CreateOnlineVarRef();
+                OnlineVariable onlVar = new OnlineVariable(varRef, varRef.AddressInfo);
+                IOnlineVarRef onlVarRef = onlVar.CreateOnlineVarRef();
                 onlVarRef.PreparedValue = byteInfo.value;
-                varRefs.Add(onlVarRef);
+                onlVarRefs.Add(onlVarRef);
             }
-            onlApp.WriteVariables(varRefs.ToArray());
+            onlApp.WriteVariables(onlVarRefs.ToArray());
         }
     }
 }

@@ -18,26 +18,26 @@ namespace PELTELOR.ElreVia.MemoryTools.View {
 		/// <summary>
 		/// Chechs, if an area is located in the memory view.
 		/// </summary>
-		/// <param name="memViewArea">The area of the memory view.</param>
+		/// <param name="memViewAreaIndex">The area of the memory view.</param>
 		/// <param name="memViewStart">The start of the memory view.</param>
 		/// <param name="memViewSize">The size of the memory view.</param>
-		/// <param name="segmentArea">The area of the segment.</param>
+		/// <param name="segmentAreaIndex">The area of the segment.</param>
 		/// <param name="segmentStart">The start of the segment.</param>
 		/// <param name="segmentSize">The size of the segment.</param>
 		private static bool IsLocatedInMemoryView(int memViewAreaIndex, ulong memViewStart, ulong memViewSize, int segmentAreaIndex, ref ulong segmentStart, ref ulong segmentSize) {
 			if (memViewAreaIndex != segmentAreaIndex) return false;
 			ulong memViewEnd = memViewStart + memViewSize - 1;
 			if (segmentStart > memViewEnd) return false;
-			ulong sizeEnd = segmentStart + segmentSize - 1;
-			if (sizeEnd < memViewStart) return false;
+			ulong segmentEnd = segmentStart + segmentSize - 1;
+			if (segmentEnd < memViewStart) return false;
 			if (segmentStart < memViewStart) {
 				ulong diff = memViewStart - segmentStart;
 				segmentStart = memViewStart;
 				segmentSize = segmentSize - diff;
 			}
-			if (memViewEnd < sizeEnd) {
-				sizeEnd = memViewEnd;
-				segmentSize = sizeEnd - segmentStart + 1;
+			if (memViewEnd < segmentEnd) {
+				segmentEnd = memViewEnd;
+				segmentSize = segmentEnd - segmentStart + 1;
 			}
 			return true;
 		}
@@ -45,7 +45,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View {
 		/// <summary>
 		/// Chechs, if a compiled POU is located in the memory view
 		/// </summary>
-		/// <param name="memViewArea">The area of the memory view.</param>
+		/// <param name="memViewAreaIndex">The area of the memory view.</param>
 		/// <param name="memViewStart">The start of the memory view.</param>
 		/// <param name="memViewSize">The size of the memory view.</param>
 		/// <param name="cpou">The cpou.</param>
@@ -244,8 +244,8 @@ namespace PELTELOR.ElreVia.MemoryTools.View {
 			foreach (ISignature6 sig in comcon.GetAllSignaturesFlatEx().Cast<ISignature6>()) {
 				string signName = GetSignName(comcon, sig);
 				if (GlobalState.hideHiddenSymbols && APEnvironment.LanguageModelMgr.IsHiddenSignature(sig, GUIHidingFlags.Debug | GUIHidingFlags.ControlFlowMonitoring | GUIHidingFlags.Overlapping | GUIHidingFlags.CallStackWindow | GUIHidingFlags.MemoryWindow)) continue;
-				bool sigIsDefinedLocal = sig.IsCompiledLibraryObject;
-				if (!GlobalState.hideHiddenSymbols || !sigIsDefinedLocal) {
+				bool sigIsCompiledLibraryObject = sig.IsCompiledLibraryObject;
+				if (!GlobalState.hideHiddenSymbols || !sigIsCompiledLibraryObject) {
 					ICompiledPOU cpou = comcon.GetCompiledPOUById(sig.Id);
 					ulong segmentStart;
 					ulong segmentSize;
@@ -279,13 +279,13 @@ namespace PELTELOR.ElreVia.MemoryTools.View {
 			}
 		}
 
-		internal SegmentInfo GetSegmentAt (uint by, ulong viewOffset)
+		internal SegmentInfo GetSegmentAt (uint offsetInView, ulong viewOffset)
 		{
 			ulong byteOffset;
 			SegmentInfo info;
 			ulong start, end;
 
-			byteOffset = viewOffset + by;
+			byteOffset = viewOffset + offsetInView;
 			
 			foreach (KeyValuePair<ulong, SegmentInfo> kvp in _segments) {
 				start = kvp.Key;

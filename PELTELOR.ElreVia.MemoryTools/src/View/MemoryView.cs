@@ -33,7 +33,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 		private ToolStripMenuItem _itemCopyAddress;
 		private const int COUNT_HARDCODED_MENUITEMS = 2;
 		private System.Collections.Generic.List<ExtensionToolStripMenuItem> _lstExtensionToolStripMenuItems;
-		private string _lastAdr;
+		private string _stLastAddressForContextMenu;
 
 		private int? _areaToLoad;
 		private ulong? _offsetToLoad;
@@ -87,7 +87,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 			_contextMenuStripOnText = new ContextMenuStrip();
 			_contextMenuStripOnText.Items.Add(_itemGotoAddress);
 			_contextMenuStripOnText.Items.Add(_itemCopyAddress);
-			_contextMenuStripOnText.Opened += new EventHandler(_contextMenuOnText_Popup);
+			_contextMenuStripOnText.Opened += new EventHandler(_contextMenuStripOnText_Opened);
 			_txtMemory.ContextMenuStrip = _contextMenuStripOnText;
 
 			this.DragDrop += new DragEventHandler(MemoryView_OnDragDrop);
@@ -123,18 +123,18 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 
 			foreach (IAddressContextMenuExtensionProvider extensionProvider in APEnvironment.AddressContextMenuExtensionProvider)
 			{
-				System.Collections.Generic.IEnumerable<IAddressContextMenuExtension> cme = null;
+				System.Collections.Generic.IEnumerable<IAddressContextMenuExtension> extensions = null;
 
 				if (isAbsolute)
-					cme = extensionProvider.GetExtensionsForAbsoluteAddress(compileContext, absoluteAddress, _model.PointerSize);
+					extensions = extensionProvider.GetExtensionsForAbsoluteAddress(compileContext, absoluteAddress, _model.PointerSize);
 				else if (isAreaOffset)
-					cme = extensionProvider.GetExtensionsForAddress(compileContext, areaIndex, offset);
+					extensions = extensionProvider.GetExtensionsForAddress(compileContext, areaIndex, offset);
 
-				if (cme != null && cme.Any())
+				if (extensions != null && extensions.Any())
 				{
 					_contextMenuStripOnText.Items.Add(new ToolStripSeparator()); // add separator before each set of extensions
 
-					foreach (IAddressContextMenuExtension contextMenuExtension in cme)
+					foreach (IAddressContextMenuExtension contextMenuExtension in extensions)
 					{
 						ExtensionToolStripMenuItem menuItem = new ExtensionToolStripMenuItem(contextMenuExtension);
 						_contextMenuStripOnText.Items.Add(menuItem);
@@ -184,17 +184,17 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 			stAddress = null;
 			int charIndex = _txtMemory.GetCharIndexFromPosition(pos);
 
-			string stText;
-			SegmentInfo info = _model.GetSegmentAtPosition(charIndex, out stText);
+			string stAddressAtPosition;
+			SegmentInfo info = _model.GetSegmentAtPosition(charIndex, out stAddressAtPosition);
 
 			return (info != null
 					&& _model.GetPointerAddressFromSegment(info, out stAddress));
 		}
 
-		private void _contextMenuOnText_Popup(object sender, EventArgs e)
+		private void _contextMenuStripOnText_Opened(object sender, EventArgs e)
 		{
 			// update text that contains the address under the cursor position
-			_itemGotoAddress.Enabled = GetAddressForContextMenu(sender, out _lastAdr);
+			_itemGotoAddress.Enabled = GetAddressForContextMenu(sender, out _stLastAddressForContextMenu);
 			_itemCopyAddress.Enabled = !String.IsNullOrEmpty(_stLastAddressForCaretPosition);
 
 			// update context menu extensions
@@ -206,12 +206,12 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 
 		private void _itemGotoAddress_Click(object sender, EventArgs e)
 		{
-			if (_lastAdr != null)
+			if (_stLastAddressForContextMenu != null)
 			{
 				// set absolut address
 				_cbArea.SelectedIndex = 0;
 
-				_cbOffset.Text = _lastAdr;
+				_cbOffset.Text = _stLastAddressForContextMenu;
 				// load memory with new address
 				_btnReadMemory.PerformClick();
 			}
@@ -234,7 +234,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 			if (!String.IsNullOrEmpty(_stLastAddressForCaretPosition) && _stLastAddressForCaretPosition.StartsWith("0x"))
 			{
 				ulong.TryParse(_stLastAddressForCaretPosition.Remove(0, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out absoluteAddress);
-				return _model.AreaIndex == -1;
+				return _model.AreaIndex == MemoryViewModel.ABSOLUTE_ADDRESS_VALUE;
 			}
 			absoluteAddress = 0;
 			return false;
@@ -251,12 +251,12 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 				ulong.TryParse(_stLastAddressForCaretPosition.Remove(0, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out caretAddress);
 
 				areaIndex = -1;
-				if (_model.AreaIndex != -1)
+				if (_model.AreaIndex != MemoryViewModel.ABSOLUTE_ADDRESS_VALUE)
 				{
-					int memIndex = _model.AreaIndex + 1;
-					if (memIndex < _model.Areas.Count)
+					int areaOptionIndex = _model.AreaIndex + 1;
+					if (areaOptionIndex < _model.Areas.Count)
 					{
-						areaIndex = _model.Areas[memIndex].AreaIndex;
+						areaIndex = _model.Areas[areaOptionIndex].AreaIndex;
 						// offset relative to start of area
 						offset = caretAddress - this._model.StartAddress;
 						// add the memory view offset
@@ -347,7 +347,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 				return;
 
 			// switch memory view to given area
-			if (areaIndex == -1)
+			if (areaIndex == MemoryViewModel.ABSOLUTE_ADDRESS_VALUE)
 				_cbArea.SelectedIndex = 0;
 			else
 			{
@@ -424,19 +424,19 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 
 		private void UpdateButtonStates()
 		{
-			bool MemoryViewAvailable = _model.MemoryViewAvailable;
+			bool memoryViewAvailable = _model.MemoryViewAvailable;
 
-			_btnPrevious.Enabled = _btnNext.Enabled = MemoryViewAvailable && _model.MemoryLoaded;
-			_btnDownloadChanges.Enabled = MemoryViewAvailable && _model.MemoryViewCanWrite && _model.Changed;
-			_btnSave.Enabled = MemoryViewAvailable && _model.MemoryLoaded;
+			_btnPrevious.Enabled = _btnNext.Enabled = memoryViewAvailable && _model.MemoryLoaded;
+			_btnDownloadChanges.Enabled = memoryViewAvailable && _model.MemoryViewCanWrite && _model.Changed;
+			_btnSave.Enabled = memoryViewAvailable && _model.MemoryLoaded;
 
-			_btnReadMemory.Enabled = MemoryViewAvailable;
-			_btnGetVariableAddress.Enabled = MemoryViewAvailable;
-			_cbArea.Enabled = MemoryViewAvailable;
-			_cbOffset.Enabled = MemoryViewAvailable;
-			_cbColumns.Enabled = MemoryViewAvailable;
+			_btnReadMemory.Enabled = memoryViewAvailable;
+			_btnGetVariableAddress.Enabled = memoryViewAvailable;
+			_cbArea.Enabled = memoryViewAvailable;
+			_cbOffset.Enabled = memoryViewAvailable;
+			_cbColumns.Enabled = memoryViewAvailable;
 
-			_txtMemory.Enabled = MemoryViewAvailable;
+			_txtMemory.Enabled = memoryViewAvailable;
 
 			bool hasApplications = _model.Applications != null && _model.Applications.Count > 0;
 			_cbApplication.Enabled = hasApplications;
@@ -499,7 +499,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 			int? areaIndex = TryGetAreaIndex();
 			if (areaIndex != null)
 			{
-				// read offset, null if incorrect input
+				// read offset; ConvertToUInt fails on incorrect input
 				ulong offset;
 
 				if (Common.Utilities.ConvertToUInt(_cbOffset.Text, _model.PointerSize, out offset))
@@ -549,11 +549,11 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 
 		private int GetNumColumns()
 		{
-			int columns = 0;
+			int columns = MemoryViewModel.AUTO_COLUMNS_VALUE;
 			if (_cbColumns.SelectedValue is int)
 				columns = (int)_cbColumns.SelectedValue;
 
-			if (columns == 0)
+			if (columns == MemoryViewModel.AUTO_COLUMNS_VALUE)
 				columns = _model.CalcNumAutoColumns(_txtMemory.Font, _txtMemory.ClientSize.Width);
 			return columns;
 		}
@@ -607,7 +607,6 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 
 				_updatingMemoryView = true;
 
-				// Timeouts and test for correct application selection is done in here
 				IList<int> changedIndices;
 				IList<Tuple<int, SegmentInfo>> changedSegments;
 				_txtMemory.Text = _model.FormatMemoryView(columns, out changedIndices, out changedSegments);
@@ -630,7 +629,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 
 				foreach (int index in changedIndices)
 				{
-					_txtMemory.Select(index, 2);
+					_txtMemory.Select(index, MemoryViewModel.NIBBLES_PER_BYTE);
 					_txtMemory.SelectionColor = Color.Red;
 				}
 
@@ -727,12 +726,12 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 					_cbArea.SelectedValue = areaIndex;
 
 					ulong startAddress;
-					if (areaIndex == -1)
+					if (areaIndex == MemoryViewModel.ABSOLUTE_ADDRESS_VALUE)
 						startAddress = _model.StartAddress;
 					else
 						startAddress = (ulong)_model.Offset;
 
-					uint moveBy = Math.Max((uint)(GetNumColumns() * 2), (uint)_model.PointerSize);
+					uint moveBy = Math.Max((uint)(GetNumColumns() * MemoryViewModel.BYTES_PER_COLUMN), (uint)_model.PointerSize);
 					if (direction < 0 && startAddress >= moveBy)
 						startAddress -= moveBy;
 					else if (direction > 0 && startAddress + moveBy <= ulong.MaxValue)
@@ -919,13 +918,13 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 			if (charStr.Length > 1 || !Common.Utilities.IsHexChar(charStr[0]))
 				return;
 
-			byte charByte = byte.Parse(charStr, NumberStyles.HexNumber);
+			byte nibbleValue = byte.Parse(charStr, NumberStyles.HexNumber);
 
 			// We may already reached the end of the string
 			while (_txtMemory.SelectionStart < _txtMemory.TextLength)
 			{
 				// Set nibble at cursor position
-				if (_model.TrySetNibbleAtPosition(_txtMemory.SelectionStart, charByte))
+				if (_model.TrySetNibbleAtPosition(_txtMemory.SelectionStart, nibbleValue))
 				{
 					_txtMemory.SelectionStart++;
 					UpdateMemoryView();
@@ -994,7 +993,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 			if (areaIndex == null)
 				return;
 
-			if (areaIndex == -1)
+			if (areaIndex == MemoryViewModel.ABSOLUTE_ADDRESS_VALUE)
 				_lbAddress.Text = Strings.AddressAbsoluteLabel;
 			else
 				_lbAddress.Text = Strings.AddressAreaLabel;
@@ -1097,19 +1096,19 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 		{
 			int charIndex = _txtMemory.GetCharIndexFromPosition(e.Location);
 
-			string stText;
-			SegmentInfo info = _model.GetSegmentAtPosition(charIndex, out stText);
+			string stAddressAtPosition;
+			SegmentInfo info = _model.GetSegmentAtPosition(charIndex, out stAddressAtPosition);
 
-			LStringBuilder lsb = new LStringBuilder(stText);
+			LStringBuilder lsb = new LStringBuilder(stAddressAtPosition);
 			if (info != null)
 			{
 				lsb.Append("\r\n" + info.Name);
 				if (info.SegmentType == SegmentType.Data && info.DataType != null)
 					lsb.Append(" : " + info.DataType.ToString());
 
-				var visualizeReturnValue = _model.TryInterpretData(info);
-				if(visualizeReturnValue != null)
-					lsb.Append("\r\n" + visualizeReturnValue.ToString());
+				var interpretedValue = _model.TryInterpretData(info);
+				if(interpretedValue != null)
+					lsb.Append("\r\n" + interpretedValue.ToString());
 
 				string adrStart = _model.FormatAddress(info.StartAddress);
 				string adrEnd = _model.FormatAddress(info.EndAddress);

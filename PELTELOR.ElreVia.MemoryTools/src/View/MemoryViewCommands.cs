@@ -2,7 +2,7 @@
  * Entry points for opening memory tool views. MemUsageViewFactory creates memory usage views.
  * MemoryViewCommand opens a memory view from the menu or from the batch command "view memory". The
  * command asks the frame to open a view under MemoryViewFactory's type GUID and makes it active;
- * when given an ID and an offset, it loads that position into the view. Each TypeGuid property
+ * when given an area index and an offset, it loads that position into the view. Each TypeGuid property
  * reads the TypeGuid attribute on its own class, so each GUID is written in one place only.
  */
 using System;
@@ -95,7 +95,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
                 throw new ArgumentNullException(nameof(arguments));
             }
 
-            // Only two forms are accepted: no arguments, or an ID plus an offset. A count such as
+            // Only two forms are accepted: no arguments, or an area index plus an offset. A count such as
             // 1 or 3 is rejected before any view opens.
             if (arguments.Length != 0 && arguments.Length != 2)
             {
@@ -120,10 +120,10 @@ namespace PELTELOR.ElreVia.MemoryTools.View
                 if (arguments.Length == 2)
                 {
                     // Text that is not a number, or is out of range, throws after the view is
-                    // already open. Example: ["3", "256"] loads ID 3 at offset 256.
-                    var id = int.Parse(arguments[0]);
+                    // already open. Example: ["3", "256"] loads area 3 at offset 256.
+                    var areaIndex = int.Parse(arguments[0]);
                     var offset = ulong.Parse(arguments[1]);
-                    ((MemoryView) view).LoadData(id, offset);
+                    ((MemoryView) view).LoadData(areaIndex, offset);
                 }
             }
         }

@@ -140,7 +140,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
                 Value = AUTO_COLUMNS_VALUE
             });
 
-            for (int i = 2; i <= 32; i <<= 1)
+            for (int i = MIN_COLUMNS; i <= MAX_COLUMNS; i <<= 1)
             {
                 _columnOptions.Add(new ColumnOption()
                 {
@@ -338,7 +338,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
         {
             if (!MemoryViewCanWrite)
                 return;
-            LList<ByteInfo> vv = new LList<ByteInfo>();
+            LList<ByteInfo> byteInfos = new LList<ByteInfo>();
             foreach (var kvp in _writeList)
             {
                 IArea area;
@@ -347,7 +347,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
                 {
                     try
                     {
-                        vv.Add(new ByteInfo()
+                        byteInfos.Add(new ByteInfo()
                         {
                             area = (ushort)area.Index,
                             offset = (int)offset,
@@ -362,7 +362,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
             }
             try
             {
-                DataWriter.WriteToOnlineApplication(APEnvironment.OnlineMgr.GetApplication(this.SelectedApplication), vv);
+                DataWriter.WriteToOnlineApplication(APEnvironment.OnlineMgr.GetApplication(this.SelectedApplication), byteInfos);
             }
             catch (Exception e)
             {
@@ -452,21 +452,21 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 
         public int CalcNumAutoColumns(Font font, int windowWidth)
         {
-            int bytesPerLine = 4 + _pointerSize * NIBBLES_PER_BYTE;
+            int nAddressChars = 4 + _pointerSize * NIBBLES_PER_BYTE;
             // 7 ~ 2 Hex Numbers + space + 2 chars...
-            int nBytes = 7;
+            int nCharsPerColumn = 7;
             int requiredCharsPerLine;
-            int retColumnswerVal = MIN_COLUMNS;
+            int nColumns = MIN_COLUMNS;
             for (int col = MIN_COLUMNS; col <= MAX_COLUMNS; col += 2)
             {
-                requiredCharsPerLine = bytesPerLine + nBytes * col;
+                requiredCharsPerLine = nAddressChars + nCharsPerColumn * col;
                 if (TextRenderer.MeasureText(new string(NULL_CHAR, requiredCharsPerLine), font).Width >= windowWidth)
                 {
                     break;
                 }
-                retColumnswerVal = col;
+                nColumns = col;
             }
-            return retColumnswerVal;
+            return nColumns;
         }
 
 
@@ -476,11 +476,11 @@ namespace PELTELOR.ElreVia.MemoryTools.View
             if (!NibbleAtPosition(p, out nibble))
                 return;
 
-            uint offset = (uint)nibble / 2;
-            ulong memOffset = (ulong)_startAddress + offset;
+            uint offset = (uint)nibble / NIBBLES_PER_BYTE;
+            ulong memOffset = _startAddress + offset;
             if (_writeList.ContainsKey(memOffset))
             {
-                bool hi = (nibble % 2 == 0);
+                bool hi = (nibble % NIBBLES_PER_BYTE == 0);
 
                 _writeList[memOffset].ResetNibble(hi);
             }
@@ -493,14 +493,14 @@ namespace PELTELOR.ElreVia.MemoryTools.View
             int nibble;
             if (NibbleAtPosition(p, out nibble))
             {
-                int offset = nibble / 2;
+                int offset = nibble / NIBBLES_PER_BYTE;
                 if (offset < 0 || offset >= _data.Length)
                     return false;
 
                 uint dataOffset = (uint)offset;
-                bool hi = ((nibble % 2) == 0);
+                bool hi = ((nibble % NIBBLES_PER_BYTE) == 0);
 
-                ulong memOffset = (ulong)_startAddress + dataOffset;
+                ulong memOffset = _startAddress + dataOffset;
                 ChangedByte hexByte;
                 if (_writeList.ContainsKey(memOffset))
                 {
@@ -598,21 +598,21 @@ namespace PELTELOR.ElreVia.MemoryTools.View
                         return null;
                 }
 
-                if (type.CanConvertRaw(rawData, byteOrder, scope as IScope5))
-                    return String.Format(this._addressFormat, type.ConvertRaw(rawData, byteOrder, scope as IScope5));
+                if (type.CanConvertRaw(rawData, byteOrder, scope))
+                    return String.Format(this._addressFormat, type.ConvertRaw(rawData, byteOrder, scope));
             }
             else if (type.Class == TypeClass.T_POINTER)
             {
-                if (type.CanConvertRaw(rawData, byteOrder, scope as IScope5))
-                    return String.Format(this._addressFormat, type.ConvertRaw(rawData, byteOrder, scope as IScope5));
+                if (type.CanConvertRaw(rawData, byteOrder, scope))
+                    return String.Format(this._addressFormat, type.ConvertRaw(rawData, byteOrder, scope));
             }
             else
             {
                 if (type.Class == TypeClass.T_ARRAY)
                     return null;
 
-                if (type.CanConvertRaw(rawData, byteOrder, scope as IScope5))
-                    return String.Format("{0}", type.ConvertRaw(rawData, byteOrder, scope as IScope5));
+                if (type.CanConvertRaw(rawData, byteOrder, scope))
+                    return String.Format("{0}", type.ConvertRaw(rawData, byteOrder, scope));
             }
 
             return null;
@@ -633,8 +633,8 @@ namespace PELTELOR.ElreVia.MemoryTools.View
             LStringBuilder sb = new LStringBuilder();
 
             string addressFormat = string.Concat(this._addressFormat, ADDRESS_HEADER_PREFIX);
-            bool currentSegment = false;
-            SegmentInfo curObj = null;
+            bool inSegment = false;
+            SegmentInfo curSegment = null;
             ulong curEnd = 0;
 
             for (int line = 0; line < nLines; line++)
@@ -652,12 +652,12 @@ namespace PELTELOR.ElreVia.MemoryTools.View
                     {
                         int sbStart = sb.Length;
 
-                        byte dt;
+                        byte byteValue;
                         ulong currentOffset = startaddress + i;
                         if (_writeList.ContainsKey(currentOffset))
                         {
                             ChangedByte changedByte = _writeList[currentOffset];
-                            dt = changedByte.Value;
+                            byteValue = changedByte.Value;
                             if (changedByte.Changed == NibbleChanged.None)
                             {
                                 _writeList.Remove(currentOffset);
@@ -669,34 +669,34 @@ namespace PELTELOR.ElreVia.MemoryTools.View
                         }
                         else
                         {
-                            dt = _data[counter];
+                            byteValue = _data[counter];
                         }
                         ulong relOffset = currentOffset - _areaStart;
                     
-                        if (currentSegment)
+                        if (inSegment)
                         {
-                            segments.Add(new Tuple<int,SegmentInfo>(sbStart,curObj));
-                            segments.Add(new Tuple<int,SegmentInfo>(sbStart+1,curObj));
+                            segments.Add(new Tuple<int,SegmentInfo>(sbStart,curSegment));
+                            segments.Add(new Tuple<int,SegmentInfo>(sbStart+1,curSegment));
                         }
                         else
                         {
-                            SegmentInfo o = MetaData[relOffset];
-                            if (o != null)
+                            SegmentInfo segment = MetaData[relOffset];
+                            if (segment != null)
                             {                                
-                                curObj = o;                                
-                                currentSegment = true;
+                                curSegment = segment;                                
+                                inSegment = true;
                                                               
-                                curEnd = relOffset + o.SegmentSize - 1;
-                                segments.Add(new Tuple<int,SegmentInfo>(sbStart,curObj));
-                                segments.Add(new Tuple<int,SegmentInfo>(sbStart+1,curObj));
+                                curEnd = relOffset + segment.SegmentSize - 1;
+                                segments.Add(new Tuple<int,SegmentInfo>(sbStart,curSegment));
+                                segments.Add(new Tuple<int,SegmentInfo>(sbStart+1,curSegment));
                             }
                         }
                         if (relOffset == curEnd)
-                            currentSegment = false;
+                            inSegment = false;
                                                 
-                        sb.AppendFormat("{0:X2}", dt);
-                        if (!char.IsControl((char)dt))
-                            chr = Convert.ToChar(dt);
+                        sb.AppendFormat("{0:X2}", byteValue);
+                        if (!char.IsControl((char)byteValue))
+                            chr = Convert.ToChar(byteValue);
                     }
                     else
                     {
@@ -708,9 +708,9 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 
                     if (i % BYTES_PER_COLUMN == 1)
                     {
-                        if (currentSegment)
+                        if (inSegment)
                         {
-                            segments.Add(new Tuple<int,SegmentInfo>(sb.Length,curObj));
+                            segments.Add(new Tuple<int,SegmentInfo>(sb.Length,curSegment));
                         }
                         sb.Append(" ");
                     }
@@ -791,30 +791,30 @@ namespace PELTELOR.ElreVia.MemoryTools.View
             if (!GetMemoryViewDimensions(out nBytes, out nLines, out bytesPerLine))
                 return false;
 
-            int len = _pointerSize * NIBBLES_PER_BYTE + "0x".Length + ADDRESS_HEADER_PREFIX.Length;
-            int bytesPerColumn = bytesPerLine / BYTES_PER_COLUMN;
+            int nAddressChars = _pointerSize * NIBBLES_PER_BYTE + "0x".Length + ADDRESS_HEADER_PREFIX.Length;
+            int columnsPerLine = bytesPerLine / BYTES_PER_COLUMN;
             int nCharsPerHexByte = 2;
             int nTrailingChars = BYTES_PER_COLUMN * nCharsPerHexByte /* hex display of the column */ +
                 1 /* Space used to separate the columns */;
             // = 5
             int nCharsPerColumn = nTrailingChars + BYTES_PER_COLUMN /* text representation of the column */;
 
-            int lineLen = len + nCharsPerColumn * bytesPerColumn + 1 /* "New Line" text at the end */ ;
+            int lineLen = nAddressChars + nCharsPerColumn * columnsPerLine + 1 /* "New Line" text at the end */ ;
 
-            int byteOffset = pos % lineLen;  // character position in line
+            int charPosInLine = pos % lineLen;  // character position in line
             int line = pos / lineLen;
 
             if (line < 0 || line >= nLines)
                 return false;
-            int truncatedOffset = byteOffset - len;
-            if (byteOffset < len)
+            int truncatedOffset = charPosInLine - nAddressChars;
+            if (charPosInLine < nAddressChars)
                 return false;
-            if (truncatedOffset >= nTrailingChars * bytesPerColumn)
+            if (truncatedOffset >= nTrailingChars * columnsPerLine)
                 return false;
             if (truncatedOffset % nTrailingChars == (nTrailingChars - 1))
                 return false;
 
-            int idx = bytesPerColumn * line;
+            int idx = columnsPerLine * line;
             idx += truncatedOffset / nTrailingChars;
             nibble = idx * BYTES_PER_COLUMN * NIBBLES_PER_BYTE;
             nibble += truncatedOffset % nTrailingChars;
@@ -922,7 +922,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
             }
             else
             {
-                cache = new LRUCache<string, string>(10);
+                cache = new LRUCache<string, string>(MAX_RECENT_ADDRESSES);
                 _recentAddresses[key] = cache;
             }
             string adr;
@@ -951,7 +951,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
         /// <returns>true if sucessful</returns>
         internal bool TryGetAddressFromInputAssistant(out int areaIndex, out ulong offset)
         {
-            areaIndex = -1;
+            areaIndex = ABSOLUTE_ADDRESS_VALUE;
             offset = 0;
             string selectedVar = null;
             try
@@ -1068,8 +1068,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
                 if (args.ObjectGuid == _applicationOptions[i].Value && 
                     APEnvironment.ObjectMgr.ExistsObject(args.ProjectHandle, args.ObjectGuid))
                 {
-                    string s = APEnvironment.ObjectMgr.GetFullName(args.ProjectHandle, args.ObjectGuid);
-                    _applicationOptions[i].Name = s;
+                    _applicationOptions[i].Name = APEnvironment.ObjectMgr.GetFullName(args.ProjectHandle, args.ObjectGuid);
                 }
             }
         }

@@ -62,7 +62,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View {
                 if (OptionKey.HasValue(AREA_VALUE, typeof(int))) {
                     return ((int)(OptionKey[AREA_VALUE]));
                 }
-                return -1;
+                return MemoryViewModel.ABSOLUTE_ADDRESS_VALUE;
             }
             set {
                 OptionKey[AREA_VALUE] = value;
@@ -86,7 +86,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View {
                 if (OptionKey.HasValue(NUM_COLUMNS, typeof(int))) {
                     return ((int)(OptionKey[NUM_COLUMNS]));
                 }
-                return 0;
+                return MemoryViewModel.AUTO_COLUMNS_VALUE;
             }
             set {
                 OptionKey[NUM_COLUMNS] = value;
@@ -107,7 +107,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View {
         
         public static LDictionary<ApplicationAreaIndexKey, LRUCache<string, string>> AddressList {
             get {
-                LDictionary<ApplicationAreaIndexKey, LRUCache<string, string>> list = new LDictionary<ApplicationAreaIndexKey, LRUCache<string, string>>();
+                LDictionary<ApplicationAreaIndexKey, LRUCache<string, string>> addressLists = new LDictionary<ApplicationAreaIndexKey, LRUCache<string, string>>();
                 try {
                     if (OptionKey.HasValue(ADDRESS_LIST, typeof(Dictionary<ApplicationAreaIndexKey, List<string>>))) {
                         Dictionary<ApplicationAreaIndexKey, List<string>> addrDict = ((Dictionary<ApplicationAreaIndexKey, List<string>>)(OptionKey[ADDRESS_LIST]));
@@ -116,14 +116,14 @@ namespace PELTELOR.ElreVia.MemoryTools.View {
                             foreach (string addr in addrDict[key]) {
                                 cache.Add(addr, addr);
                             }
-                            list[key] = cache;
+                            addressLists[key] = cache;
                         }
                     }
                 }
                 catch {
                     // ignore
                 }
-                return list;
+                return addressLists;
             }
             set {
                 Dictionary<ApplicationAreaIndexKey, List<string>> addrDict = new Dictionary<ApplicationAreaIndexKey, List<string>>();
