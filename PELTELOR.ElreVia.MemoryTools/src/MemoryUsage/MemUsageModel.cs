@@ -85,7 +85,7 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
 				_applicationOptions = new LList<ApplicationOption>(Common.Utilities.CollectApplications());
 				if (!_applicationOptions.Any()) Data = null;
 				if (CurrentApp == Guid.Empty || !(_applicationOptions.Any(opt => opt.Value == CurrentApp))) if (_applicationOptions.Any()) CurrentApp = _applicationOptions.First().Value;
-				if (CanShowUage)
+				if (CanShowUsage)
 				{
 					progressCallback = APEnvironment.Engine.StartLengthyOperation();
 					progressCallback.Abortable = true;
@@ -113,19 +113,19 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
 
 		public Guid CurrentApp { get; set; }
 
-		public bool CanShowUage
+		public bool CanShowUsage
 		{
 			get
 			{
-				bool local;
-				var appRefContext = Common.Utilities.GetCompileOrRefContext(CurrentApp, out local);
+				bool isRefContext;
+				var appRefContext = Common.Utilities.GetCompileOrRefContext(CurrentApp, out isRefContext);
 
 				if (appRefContext == null) return false;
 
-				if (local)
+				if (isRefContext)
 				{
-					bool result;
-					if (!appRefContext.IsUpToDate(out result)) return false;
+					bool modified;
+					if (!appRefContext.IsUpToDate(out modified)) return false;
 				}
 
 				return true;

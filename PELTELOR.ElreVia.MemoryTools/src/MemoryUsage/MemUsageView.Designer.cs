@@ -18,7 +18,7 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
         /// <summary> 
         /// Verwendete Ressourcen bereinigen.
         /// </summary>
-        /// <param name="disposing">True, wenn verwaltete Ressourcen gel√∂scht werden sollen; andernfalls False.</param>
+        /// <param name="disposing">True, wenn verwaltete Ressourcen gelöscht werden sollen; andernfalls False.</param>
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
@@ -35,8 +35,8 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
         #region Vom Komponenten-Designer generierter Code
 
         /// <summary> 
-        /// Erforderliche Methode f√ºr die Designerunterst√ºtzung. 
-        /// Der Inhalt der Methode darf nicht mit dem Code-Editor ge√§ndert werden.
+        /// Erforderliche Methode für die Designerunterstützung. 
+        /// Der Inhalt der Methode darf nicht mit dem Code-Editor geändert werden.
         /// </summary>
         private void InitializeComponent()
         {

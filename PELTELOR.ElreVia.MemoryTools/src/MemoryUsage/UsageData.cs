@@ -55,33 +55,33 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
         /// Flags left out of FlagsAsString; All is among them because its bits overlap any flag the
         /// segment has, so it would otherwise always be listed.
         /// </summary>
-        static readonly LHashSet<DataSegmentFlags> FlagNamesToIgnore;
+        static readonly LHashSet<DataSegmentFlags> FlagsToIgnore;
 
 
         static SegmentInfo()
         {
-            LHashSet<DataSegmentFlags> flagNamesToIgnore = new LHashSet<DataSegmentFlags>();
+            LHashSet<DataSegmentFlags> flagsToIgnore = new LHashSet<DataSegmentFlags>();
 
-            flagNamesToIgnore.Add(DataSegmentFlags.All);
-            flagNamesToIgnore.Add(DataSegmentFlags.Reserved);
-            flagNamesToIgnore.Add(DataSegmentFlags.None);
-            flagNamesToIgnore.Add(DataSegmentFlags.Remanent);
+            flagsToIgnore.Add(DataSegmentFlags.All);
+            flagsToIgnore.Add(DataSegmentFlags.Reserved);
+            flagsToIgnore.Add(DataSegmentFlags.None);
+            flagsToIgnore.Add(DataSegmentFlags.Remanent);
 
-            FlagNamesToIgnore = flagNamesToIgnore;
+            FlagsToIgnore = flagsToIgnore;
         }
 
         public SegmentInfo(IDataSegment segment, AreaInfo area)
         {
-            ulong maxContigous = (ulong)segment.MaxContiguosMemory;
-            ulong fSize = (ulong)segment.Size;
+            ulong maxContiguous = (ulong)segment.MaxContiguosMemory;
+            ulong size = (ulong)segment.Size;
             // Holds the segment size minus SizeAllocated, the base against which the largest
             // contiguous block is measured below.
-            ulong fAllocatedSize = fSize - (ulong)segment.SizeAllocated;
+            ulong freeSize = size - (ulong)segment.SizeAllocated;
 
             this.StartAddress = (ulong)segment.Address;
-            this.Size = fSize;
+            this.Size = size;
             this.Flags = segment.Flags;
-            this.MaxContiguous = maxContigous;
+            this.MaxContiguous = maxContiguous;
 
             this._gaps = new MemoryItemCollection<GapInfo>();
             foreach (IMemManGap gap in segment.Gaps)
@@ -103,9 +103,9 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
             // One minus the share of that base covered by the largest contiguous block: size 1000,
             // SizeAllocated 600 and MaxContiguosMemory 100 give a base of 400 and 1 - 100/400 =
             // 0.75. A zero base is reported as 1.0 instead of being divided by.
-            this.Fragmentation = (fAllocatedSize == 0)
+            this.Fragmentation = (freeSize == 0)
                 ? 1.0
-                : 1 - ( (double)maxContigous / (double)fAllocatedSize);
+                : 1 - ( (double)maxContiguous / (double)freeSize);
         }
 
 
@@ -184,7 +184,7 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
                 // then joined with ' | '.
                 foreach (DataSegmentFlags flag in Enum.GetValues(typeof(DataSegmentFlags)))
                 {
-                    if (!FlagNamesToIgnore.Contains(flag) && (flag & this.Flags) != 0)
+                    if (!FlagsToIgnore.Contains(flag) && (flag & this.Flags) != 0)
                     {
                         string val = Enum.GetName(typeof(DataSegmentFlags), flag);
                         list.Add(val, val);
@@ -208,14 +208,12 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
         {
             string sizestr = Common.Utilities.FormatByteValue(this.Size);
 
-            string str = string.Format(Strings.DumpSegmentDataFmt,
+            return string.Format(Strings.DumpSegmentDataFmt,
                             this.FlagsAsString,
                             this.StartAddress,
                             this.EndAddress,
                             sizestr,
                             this.Fragmentation);
-
-            return str;
         }
     }
 
@@ -353,7 +351,7 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
         }
 
 
-        public IEnumerable<VarInfo> VariablesBySize
+        public IEnumerable<VarInfo> VarsBySize
         {
             get
             {
@@ -405,7 +403,7 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
             }
 
 
-            IEnumerable<VarInfo> nLargestVars = this.VariablesBySize.Take(N_VARS_IN_DUMP);
+            IEnumerable<VarInfo> nLargestVars = this.VarsBySize.Take(N_VARS_IN_DUMP);
             if (nLargestVars.Any())
             {
                 // Same as for the POUs: the heading states how many variables follow, at most
@@ -432,7 +430,7 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
             ISignature sign = comcon.GetSignatureById(cpou.SignatureId);
             // While hiding of hidden symbols is switched on, a POU whose signature counts as
             // hidden gets a placeholder name instead of its real path.
-            if (GlobalState.hideHiddenSymbols && sign != null && ((ILanguageModelManager21)APEnvironment.LanguageModelMgr).IsHiddenSignature(sign, GUIHidingFlags.AllowedForArea))
+            if (GlobalState.hideHiddenSymbols && sign != null && APEnvironment.LanguageModelMgr.IsHiddenSignature(sign, GUIHidingFlags.AllowedForArea))
             {
                 this.Name = Strings.HiddenCPOU;
             }
@@ -510,11 +508,11 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
             ICompiledType type = var.Type as ICompiledType;
             // The type size depends on the scope of the declaring signature within this
             // application, so a scope is built for each variable.
-            IScope scope = ((ILanguageModelManager21)APEnvironment.LanguageModelMgr).CreateScope(sign, comcon.ApplicationGuid);
+            IScope scope = APEnvironment.LanguageModelMgr.CreateScope(sign, comcon.ApplicationGuid);
             this.Size = (ulong)type.Size(scope);
             // A variable is shown under a placeholder when either its signature or the variable
             // itself counts as hidden, and only while hiding is switched on.
-            if (GlobalState.hideHiddenSymbols && (((ILanguageModelManager21)APEnvironment.LanguageModelMgr).IsHiddenSignature(sign, GUIHidingFlags.AllowedForArea) || ((ILanguageModelManager21)APEnvironment.LanguageModelMgr).IsHiddenVariable(var, GUIHidingFlags.AllowedForArea)))
+            if (GlobalState.hideHiddenSymbols && (APEnvironment.LanguageModelMgr.IsHiddenSignature(sign, GUIHidingFlags.AllowedForArea) || APEnvironment.LanguageModelMgr.IsHiddenVariable(var, GUIHidingFlags.AllowedForArea)))
             {
                 this.Name = Strings.HiddenVar;
             }
@@ -591,7 +589,7 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
         /// order.
         /// </summary>
         private static readonly string[] Columns = new string[] { "Area", "Type", "Name", "Offset", "Size" };
-        private static readonly string Seperator = ",";
+        private static readonly string Separator = ",";
 
         private Guid _appGuid;
 
@@ -619,7 +617,7 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
 
         private void Collect(ICompileContext12 comcon)
         {
-            IDataManager4 dataman = comcon.GetDataManager() as IDataManager4;
+            IDataManager4 dataman = comcon.GetDataManager();
             if (dataman == null)
             {
                 throw new ArgumentException();
@@ -697,9 +695,9 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
             {
                 // A segment is taken only when its area was collected; after its gap list is built
                 // it is kept only if it still fits inside the shrunk area.
-                if (dataSegment.Size >= 0 && this._areas.ContainsKey((int)dataSegment.Area))
+                if (dataSegment.Size >= 0 && this._areas.ContainsKey(dataSegment.Area))
                 {
-                    AreaInfo areaInfo = this._areas[(int)dataSegment.Area];
+                    AreaInfo areaInfo = this._areas[dataSegment.Area];
 
                     SegmentInfo segment = new SegmentInfo(dataSegment, areaInfo);
 
@@ -772,8 +770,7 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
             // own lines.
             foreach (AreaInfo areaInfo in this._areas.Values)
             {
-                IEnumerable<string> areaDump = areaInfo.Dump();
-                foreach (string str in areaDump)
+                foreach (string str in areaInfo.Dump())
                 {
                     yield return str;
                 }
@@ -807,12 +804,12 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
         {
             // One row per item: area index, type text, name, start address and size, both numbers
             // in decimal.
-            string[] _Str = new string[] { areaIx.ToString(),
+            string[] fields = new string[] { areaIx.ToString(),
                                           item.ItemType,
                                           item.Name,
                                           item.StartAddress.ToString(),
                                           item.Size.ToString()};
-            return string.Join(Seperator, _Str);
+            return string.Join(Separator, fields);
         }
 
         /// <summary>
@@ -825,10 +822,9 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
 
             // The first line names the separator so that spreadsheet programs split the columns on
             // it.
-            lines.Add("SEP=" + Seperator);
+            lines.Add("SEP=" + Separator);
 
-            string lin = string.Join(Seperator, Columns);
-            lines.Add(lin);
+            lines.Add(string.Join(Separator, Columns));
 
             // For each area the rows are its own line, each segment followed by its gaps in
             // address order, then its compiled POUs and its variables in address order.

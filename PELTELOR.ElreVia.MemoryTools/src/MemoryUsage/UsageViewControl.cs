@@ -62,7 +62,7 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
 
         public const double MinZoom = 1;
         public const double MaxZoom = 1 << 12;
-        private double _zoom = 1;
+        private double _zoom = MinZoom;
         /// <summary>
         /// Fraction of the area size that is scrolled off the left edge.
         /// </summary>
@@ -104,22 +104,22 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
         {
             // Choose such portion of text (namespace hierarchy) to fit in available space
             string[] nameSpaces = text.Split(new char[] { '.' });
-            int nTokens = nameSpaces.Length - 1;
-            int n = 0;
+            int lastTokenIx = nameSpaces.Length - 1;
+            int nSkipped = 0;
             string s;
 
             Size size;
             bool fits;
             do
             {
-                s = String.Join(".", nameSpaces.Skip(n));
+                s = String.Join(".", nameSpaces.Skip(nSkipped));
                 size = TextRenderer.MeasureText(s, LabelFont);
                 fits = (size.Width <= rect.Width && size.Height <= rect.Height);
-                if (!fits && n >= nTokens)
+                if (!fits && nSkipped >= lastTokenIx)
                 {
                     return;
                 }
-                n++;
+                nSkipped++;
             }
             while (!fits);
             
@@ -143,13 +143,13 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
         /// The band height uses integer division. A height of 301 with three bands gives 100-pixel
         /// bands at y 0, 100 and 200, and the last pixel row is left as background.
         /// </summary>
-        private void DrawArea(int rowIx, int n, AreaInfo area, Graphics gfx)
+        private void DrawArea(int rowIx, int rowCount, AreaInfo area, Graphics gfx)
         {
             var color = areaColors[rowIx % areaColors.Length];
 
             using (Pen penOutline = new Pen(OutlineColor, OutlineWidth))
             {
-                var paintArea = new Rectangle(0, this.Size.Height / n * rowIx, this.Size.Width, this.Size.Height / n);
+                var paintArea = new Rectangle(0, this.Size.Height / rowCount * rowIx, this.Size.Width, this.Size.Height / rowCount);
                 // The band is pushed first so it lies beneath its contents; RectStorage returns
                 // the last pushed match, so gaps, CPOUs and variables win over the band for
                 // tooltips.
@@ -181,10 +181,10 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
                 }
 
                 // CPOUs and variables
-                var cpouColors = Common.Utilities.GetSimilarColors(color, NColorVariations);
+                var shades = Common.Utilities.GetSimilarColors(color, NColorVariations);
                 // The shade index carries on from CPOUs into variables and advances only for items
                 // actually drawn, so neighbouring visible items get different shades.
-                int cpouIx = 0;
+                int shadeIx = 0;
                 foreach (var c in area.CPOUsBySize)
                 {
                     var cpouRect = GetRect(paintArea, 0, area.Size, c.StartAddress, c.Size);
@@ -193,30 +193,30 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
                     {//skip offscreen rects
                         _mappedRects.Add(cpouRect, c);
 
-                        using (SolidBrush gapBrush = new SolidBrush(cpouColors[cpouIx]))
+                        using (SolidBrush itemBrush = new SolidBrush(shades[shadeIx]))
                         {
-                            gfx.FillRectangle(gapBrush, cpouRect);
+                            gfx.FillRectangle(itemBrush, cpouRect);
                         }
 
                         DrawLabel(gfx, cpouRect, c.Name);
-                        cpouIx = (cpouIx + 1) % NColorVariations;
+                        shadeIx = (shadeIx + 1) % NColorVariations;
                     }
                 }
-                foreach (var v in area.VariablesBySize)
+                foreach (var v in area.VarsBySize)
                 {
-                    var cpouRect = GetRect(paintArea, 0, area.Size, v.StartAddress, v.Size);
-                    if (cpouRect.Width < MinSizeToDraw) break; // break further drawing when too small
-                    if (IsVisible(paintArea, ref cpouRect))
+                    var varRect = GetRect(paintArea, 0, area.Size, v.StartAddress, v.Size);
+                    if (varRect.Width < MinSizeToDraw) break; // break further drawing when too small
+                    if (IsVisible(paintArea, ref varRect))
                     {   //skip offscreen rects
-                        _mappedRects.Add(cpouRect, v);
+                        _mappedRects.Add(varRect, v);
 
-                        using (SolidBrush gapBrush = new SolidBrush(cpouColors[cpouIx]))
+                        using (SolidBrush itemBrush = new SolidBrush(shades[shadeIx]))
                         {
-                            gfx.FillRectangle(gapBrush, cpouRect);
+                            gfx.FillRectangle(itemBrush, varRect);
                         }
 
-                        DrawLabel(gfx, cpouRect, v.Name);
-                        cpouIx = (cpouIx + 1) % NColorVariations;
+                        DrawLabel(gfx, varRect, v.Name);
+                        shadeIx = (shadeIx + 1) % NColorVariations;
                     }
                 }
 
@@ -319,7 +319,7 @@ namespace PELTELOR.ElreVia.MemoryTools.MemoryUsage
             get
             {
                 // At zoom 1 a stale pan offset is reset to 0 when read, without a repaint.
-                if (_zoom == 1)
+                if (_zoom == MinZoom)
                 {
                     _viewOffset = 0;
                 }

@@ -106,10 +106,10 @@ namespace PELTELOR.ElreVia.MemoryTools.Scan
 			{
 				throw new BatchInteractiveException(this.BatchCommand);
 			}
-			IView iview = APEnvironment.Engine.Frame.OpenView(MemoryScanFactory.TypeGuid, null);
-			if (iview != null)
+			IView view = APEnvironment.Engine.Frame.OpenView(MemoryScanFactory.TypeGuid, null);
+			if (view != null)
 			{
-				APEnvironment.Engine.Frame.ActiveView = iview;
+				APEnvironment.Engine.Frame.ActiveView = view;
 			}
 		}
 

@@ -87,7 +87,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Scan
 			{
 				if (Type != null)
 				{
-					conversionError = _scanner.IsConvertible(Value, Type.Value);
+					conversionError = _scanner.GetConversionError(Value, Type.Value);
 				}
 			}
 			SetError(MemoryScanViewElement.Type, conversionError);
@@ -98,8 +98,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Scan
 			if (type != Type)
 			{
 				Type = type;
-				var align = _scanner.GetNaturalAlignment(Type);
-				_view.SetNaturalAlignment(align);
+				_view.SetNaturalAlignment(_scanner.GetNaturalAlignment(Type));
 				CheckForErrors();
 			}
 		}
@@ -130,8 +129,8 @@ namespace PELTELOR.ElreVia.MemoryTools.Scan
 			if (onlineApp == null || !onlineApp.IsLoggedIn)
 				return;
 
-			var byteOrder = ((ILanguageModelManager21)APEnvironment.LanguageModelMgr).GetCompileContext(onlineApp.ApplicationGuid).Codegenerator.MotorolaByteOrder ? ByteOrder.Motorola : ByteOrder.Intel;
-			var comcon = (ICompileContext21)((ILanguageModelManager21)APEnvironment.LanguageModelMgr).GetCompileContext(onlineApp.ApplicationGuid);
+			var byteOrder = APEnvironment.LanguageModelMgr.GetCompileContext(onlineApp.ApplicationGuid).Codegenerator.MotorolaByteOrder ? ByteOrder.Motorola : ByteOrder.Intel;
+			var comcon = (ICompileContext21)APEnvironment.LanguageModelMgr.GetCompileContext(onlineApp.ApplicationGuid);
 			String error;
 			var scanBytes = _scanner.GetScanBytes(Value, (TypeClass)Type, byteOrder, out error);
 
@@ -151,7 +150,7 @@ namespace PELTELOR.ElreVia.MemoryTools.Scan
 						itemCount++;
 					}
 				},
-				cancellationSource: () => progressCallback.Aborting || itemCount >= MaxPositions);
+				isCancelled: () => progressCallback.Aborting || itemCount >= MaxPositions);
 
 				if (itemCount >= MaxPositions)
 				{

@@ -246,19 +246,19 @@ namespace PELTELOR.ElreVia.MemoryTools.Scan
 
 		}
 
-		public String IsConvertible(_ILiteralExpression litExp, TypeClass typeClass)
+		public String GetConversionError(_ILiteralExpression litExp, TypeClass typeClass)
 		{
 			String error;
-			var data = GetScanBytes(litExp, typeClass, ByteOrder.Intel, out error);
+			GetScanBytes(litExp, typeClass, ByteOrder.Intel, out error);
 			return error;
 		}
 
 		#endregion
 
-		public void Scan(IOnlineApplication onlineApp, IEnumerable<IArea> areas, Byte[] scanBytes, Int32 alignment, IProgressCallback callback, Action<ScannedPosition> onNext, Func<Boolean> cancellationSource)
+		public void Scan(IOnlineApplication onlineApp, IEnumerable<IArea> areas, Byte[] scanBytes, Int32 alignment, IProgressCallback callback, Action<ScannedPosition> onNext, Func<Boolean> isCancelled)
 		{
 			var appGuid = onlineApp.ApplicationGuid;
-			var pointerSize = ((ICompileContext21)((ILanguageModelManager21)APEnvironment.LanguageModelMgr).GetCompileContext(appGuid)).PointerSize;
+			var pointerSize = ((ICompileContext21)APEnvironment.LanguageModelMgr.GetCompileContext(appGuid)).PointerSize;
 
 			var max = areas.Sum(a => a.Size);
 			callback.NextTask(Strings.ScanningProgressName, max, Strings.ScanningProgressUnit);
@@ -266,23 +266,23 @@ namespace PELTELOR.ElreVia.MemoryTools.Scan
 			foreach (var area in areas)
 			{
 				var loader = new Loader(onlineApp, 0, area.Size, area.Index, pointerSize);
-				Scan(loader, scanBytes, alignment, callback, (off) => onNext(new ScannedPosition(area.Index, (UInt64)off)), cancellationSource);
+				Scan(loader, scanBytes, alignment, callback, (off) => onNext(new ScannedPosition(area.Index, (UInt64)off)), isCancelled);
 			}
 		}
 
-		private static void Scan(Loader loader, Byte[] data, Int32 alignment, IProgressCallback callback, Action<Int32> onNext, Func<Boolean> cancellationSource)
+		private static void Scan(Loader loader, Byte[] scanBytes, Int32 alignment, IProgressCallback callback, Action<Int32> onNext, Func<Boolean> isCancelled)
 		{
-			while (loader.Cursor + data.Length <= loader.End && !cancellationSource())
+			while (loader.Cursor + scanBytes.Length <= loader.End && !isCancelled())
 			{
 				var offset = loader.Cursor;
 				var window = loader.LoadNext();
 				var i = 0;
-				for (; i + data.Length <= window.Length; i += alignment)
+				for (; i + scanBytes.Length <= window.Length; i += alignment)
 				{
 					var success = true;
-					for (var j = 0; j < data.Length; j++)
+					for (var j = 0; j < scanBytes.Length; j++)
 					{
-						if (window[i + j] != data[j])
+						if (window[i + j] != scanBytes[j])
 						{
 							success = false;
 							break;
