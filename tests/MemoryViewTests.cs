@@ -13,7 +13,7 @@ using Xunit;
 
 namespace ElreVia.Tests
 {
-  /// <summary>The memory view (jobs 1-7) driven through its controls in the host, online on the sample project (area 0 the
+  /// <summary>The memory view driven through its controls in the host, online on the sample project (area 0 the
   /// code at 0x10000000, area 1 the data at 0x20000000), then the model's rules they rest on.</summary>
   public class MemoryViewTests : SampleSessionTests
   {

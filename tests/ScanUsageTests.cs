@@ -11,7 +11,7 @@ using ScanStrings = PELTELOR.ElreVia.MemoryTools.Scan.Strings;
 
 namespace ElreVia.Tests
 {
-  /// <summary>Jobs 8 to 10: the memory scan and the memory usage from the host on the sample project, then their rules.</summary>
+  /// <summary>The memory scan and the memory usage from the host on the sample project, then their rules.</summary>
   public class ScanUsageTests : SampleSessionTests
   {
     MemoryScan OpenScan()

@@ -136,7 +136,7 @@ namespace PELTELOR.ElreVia.MemoryTools
       get { return s_bag.Value.MessageServiceProvider.Value; }
     }
 
-    public static IEnumerable<IAddressContextMenuExtensionProvider> AddressContextMenuExtensionProvider {
+    public static IEnumerable<IAddressContextMenuExtensionProvider> AddressContextMenuExtensionProviders {
       get { return s_bag.Value.AddressContextMenuExtensionProviderProvider.Value; }
     }
   }

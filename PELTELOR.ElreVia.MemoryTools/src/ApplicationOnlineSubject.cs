@@ -8,7 +8,7 @@ namespace PELTELOR.ElreVia.MemoryTools
   public sealed class ApplicationOnlineSubject : IDisposable
   {
     private IProject watchedProject;
-    private Action<bool> Action;
+    private Action<bool> subscriber;
 
     public ApplicationOnlineSubject() {
       APEnvironment.Engine.Projects.PrimaryProjectSwitched += PrimaryProjectSwitched;
@@ -70,14 +70,14 @@ namespace PELTELOR.ElreVia.MemoryTools
     }
 
     private void Check() {
-      this.Action?.Invoke(IsActiveApplicationOnline);
+      this.subscriber?.Invoke(IsActiveApplicationOnline);
     }
 
     public void Subscribe(Action<bool> action) {
-      if (this.Action != null) {
+      if (this.subscriber != null) {
         throw new InvalidOperationException();
       }
-      this.Action = action;
+      this.subscriber = action;
     }
   }
 }

@@ -599,7 +599,7 @@ namespace PELTELOR.ElreVia.MemoryTools {
         }
         
         /// <summary>
-        ///   Sucht eine lokalisierte Zeichenfolge, die Plain text files +{.txt}+Comma Separated Values (CSV) files +{.csv}| ähnelt.
+        ///   Sucht eine lokalisierte Zeichenfolge, die Plain text files (*.txt)|*.txt|Comma Separated Values (CSV) files (*.csv)|*.csv ähnelt.
         /// </summary>
         internal static string MemoryViewSaveFileFilter {
             get {

@@ -314,7 +314,7 @@ namespace ElreVia.Host
         var items = Items(init);
         int size = array.Base.Size(null);
         for (int i = 0; i < array.Count; i++)
-          any |= Fill(buffer, offset + i * size, (CType)array.Base, i < items.Count ? items[i] : null, byteOrder);
+          any |= Fill(buffer, offset + i * size, array.Base, i < items.Count ? items[i] : null, byteOrder);
       }
       else if (init != null)
       {

@@ -104,7 +104,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 
 		private void AddContextMenuExtensions()
 		{
-			if (APEnvironment.AddressContextMenuExtensionProvider == null)
+			if (APEnvironment.AddressContextMenuExtensionProviders == null)
 				return;
 
 			ILMCompiledApplicationSet compileContext = _model.CompileContext as ILMCompiledApplicationSet;
@@ -121,7 +121,7 @@ namespace PELTELOR.ElreVia.MemoryTools.View
 			RemoveContextMenuExtensions();
 			_lstExtensionToolStripMenuItems = new System.Collections.Generic.List<ExtensionToolStripMenuItem>();
 
-			foreach (IAddressContextMenuExtensionProvider extensionProvider in APEnvironment.AddressContextMenuExtensionProvider)
+			foreach (IAddressContextMenuExtensionProvider extensionProvider in APEnvironment.AddressContextMenuExtensionProviders)
 			{
 				System.Collections.Generic.IEnumerable<IAddressContextMenuExtension> extensions = null;
 

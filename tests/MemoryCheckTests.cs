@@ -73,8 +73,8 @@ namespace ElreVia.Tests
     }
   }
 
-  /// <summary>Jobs 11 to 14: the memory check from the host on the sample project.</summary>
-  public class CheckJobsTests : SampleSessionTests
+  /// <summary>The memory check from the host on the sample project.</summary>
+  public class MemoryCheckTests : SampleSessionTests
   {
     static readonly string[] Check = { "memory_tools", "check_active_application" };
 
