@@ -253,9 +253,9 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
 			}
 		}
 
-		internal OnlineVarRef(OnlineVariable ov)
+		internal OnlineVarRef(OnlineVariable variable)
 		{
-			_var = ov;
+			_var = variable;
 			// Starting suspended lets ResumeMonitoring pass its guard and register the handle with
 			// the variable.
 			_bSuspended = true;

@@ -20,10 +20,10 @@ namespace PELTELOR.ElreVia.MemoryTools.Common
         private const double BYTE_UNIT_INCREMENT = 1024d;
         private const int NEXT_BYTE_UNIT_AFTER = 999;
 
-        public static string FormatByteValue(ulong by)
+        public static string FormatByteValue(ulong byteCount)
         {
             int unitIndex = 0;
-            double value = by;
+            double value = byteCount;
             for (; value > NEXT_BYTE_UNIT_AFTER && unitIndex < ByteUnits.Length - 1; value /= BYTE_UNIT_INCREMENT, unitIndex++)
             {
             }
